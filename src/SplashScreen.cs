@@ -7,7 +7,7 @@ public class SplashScreen : MonoBehaviour {
 
 void Start () {
 
-        CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(Label.SystemMessage.SAVELOAD_LOADING), 0);
+        CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SAVELOAD_LOADING), 0);
 
             Debug.Log("starting splash screen... " + Time.time);
 
@@ -36,7 +36,7 @@ void Start () {
 
         if (ConsoleSaveManager.loadCorrupt)
         {
-            yield return StartCoroutine(MyApplication.CommonDialog.StartConfirmDialog(SystemMessageDataManager.GetMessage(Label.SystemMessage.SPLASH_SYS_ERROR), string.Empty));
+            yield return StartCoroutine(MyApplication.CommonDialog.StartConfirmDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SPLASH_SYS_ERROR), string.Empty));
             // Passes 8, so no in-memory page is reset; only the file of the live page is removed.
             ConsoleSaveManager.EraseSaveSlot(8);
             while (!ConsoleSaveManager.fileDeletionComplete)
@@ -58,7 +58,7 @@ void Start () {
         else
         {
 
-            CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(Label.SystemMessage.SPLASH_NEW_DATA), 0);
+            CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SPLASH_NEW_DATA), 0);
 
 
             yield return new WaitForEndOfFrame();
@@ -73,10 +73,10 @@ void Start () {
             // A No answer leaves the failure in place and still goes on to the title menu.
             while (info.is_failed)
             {
-                yield return StartCoroutine(CommonDialog.StartQuestionDialog(SystemMessageDataManager.GetMessage(Label.SystemMessage.SPLASH_NEW_DATA_RETRY), "Yes", "No"));
+                yield return StartCoroutine(CommonDialog.StartQuestionDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SPLASH_NEW_DATA_RETRY), "Yes", "No"));
                 if (MyApplication.CommonDialog.GetIsLeft())
                 {
-                    CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(Label.SystemMessage.SPLASH_NEW_DATA), 0);
+                    CommonDialog.DispMessageDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SPLASH_NEW_DATA), 0);
                     yield return new WaitForEndOfFrame();
                     info = UserData.Instance.SaveSystemData();
 

@@ -11,10 +11,10 @@ using UnityEngine.Rendering;
 public class TitleLogo : MonoBehaviour {
   IEnumerator Start()
   {
-    SplashScreen.Begin();
-    while(!SplashScreen.isFinished)
+    UnityEngine.Rendering.SplashScreen.Begin();
+    while(!UnityEngine.Rendering.SplashScreen.isFinished)
     {
-      SplashScreen.Draw();
+      UnityEngine.Rendering.SplashScreen.Draw();
       yield return null;
     }
 

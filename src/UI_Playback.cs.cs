@@ -101,7 +101,7 @@ public class UI_Playback : ButtonGroup {
     {
         if (GetComponent<TweenDispControl>().is_disp())
         {
-            Activate();
+            Activate(false);
         }
     }
 

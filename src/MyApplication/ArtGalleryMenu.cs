@@ -88,7 +88,7 @@ namespace MyApplication{
 
             RefreshTexture();
 
-            Activate();
+            Activate(false);
 
             StartCoroutine(InitCoroutine());
 

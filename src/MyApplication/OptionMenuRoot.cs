@@ -145,7 +145,7 @@ namespace MyApplication {
             yield return null;
             VideoPlayerControl video_player = transform.Find("VideoPlayerSub").GetComponent<VideoPlayerControl>();
 #if !UNITY_EDITOR
-            video_player.PlayMovie("MOV_config_effect.mp4", is_loop:true);
+            video_player.PlayMovie("MOV_config_effect.mp4", loop_flag:true);
             while (!video_player.IsDisp()) {
                 yield return null;
             }
@@ -615,7 +615,7 @@ namespace MyApplication {
         }
     
         IEnumerator ToTitleCoroutine() {
-            SingletonMonoBehaviour<FadeManager>.Instance.RequestFadeIn(time: 0.5f);
+            SingletonMonoBehaviour<FadeManager>.Instance.RequestFadeIn(FadeManager.FadeTypeEnum.FADE_BLACK, 0.5f);
             SingletonMonoBehaviour<UserData>.Instance.SaveSystemData();
 
             while(SingletonMonoBehaviour<FadeManager>.Instance.isChanging() ) {
