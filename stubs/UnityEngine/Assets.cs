@@ -2,7 +2,7 @@
 // shaders that keep the values set on them. Nothing is rendered or played.
 namespace UnityEngine
 {
-	public class Texture : Object
+	public partial class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }

@@ -14,7 +14,7 @@ namespace UnityEngine
 		public const float FrameStep = 1f / 60f;
 
 		static List<GameObject> roots = new List<GameObject>();
-		static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		static List<Behaviour> behaviours = new List<Behaviour>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<Object> destroy_queue = new List<Object>();
 		static List<Component> awake_queue;
@@ -84,7 +84,7 @@ namespace UnityEngine
 					b.m_started = true;
 					any = true;
 					object r = Send(b, "Start");
-					if (r is IEnumerator) StartCoroutine(b, (IEnumerator)r);
+					if (r is IEnumerator) StartCoroutine((MonoBehaviour)b, (IEnumerator)r);
 				}
 			}
 		}
@@ -174,7 +174,7 @@ namespace UnityEngine
 
 		internal static void OnComponentAdded(Component c)
 		{
-			if (c is MonoBehaviour) behaviours.Add((MonoBehaviour)c);
+			if (c is Behaviour) behaviours.Add((Behaviour)c);
 			if (!c.m_go.activeInHierarchy) return;
 			if (awake_queue != null) awake_queue.Add(c);
 			else Wake(c);
@@ -287,7 +287,7 @@ namespace UnityEngine
 			if (mb != null) StopAllCoroutines(mb);
 			if (c.m_awoken) Send(c, "OnDestroy");
 			c.m_destroyed = true;
-			if (mb != null) behaviours.Remove(mb);
+			if (c is Behaviour) behaviours.Remove((Behaviour)c);
 		}
 
 		// ---------------------------------------------------------------- instantiate
@@ -343,7 +343,7 @@ namespace UnityEngine
 				cc.m_awoken = cc.m_started = cc.m_enable_called = false;
 				go.m_components.Add(cc);
 				map[c] = cc;
-				if (cc is MonoBehaviour) behaviours.Add((MonoBehaviour)cc);
+				if (cc is Behaviour) behaviours.Add((Behaviour)cc);
 			}
 			foreach (var child in st.m_children) CloneTree(child.m_go, t, map);
 			if (go.activeInHierarchy)
