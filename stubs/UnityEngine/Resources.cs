@@ -72,6 +72,8 @@ namespace UnityEngine
 				return type.IsAssignableFrom(typeof(AudioClip)) ? new AudioClip() : null;
 			if (ext == ".ttf" || ext == ".otf")
 				return type.IsAssignableFrom(typeof(Font)) ? new Font() : null;
+			if (ext == ".asset")
+				return type.IsAssignableFrom(typeof(TMPro.TMP_FontAsset)) ? new TMPro.TMP_FontAsset() : null;
 			if (ext == ".mat")
 				return type.IsAssignableFrom(typeof(Material)) ? new Material((Shader)null) : null;
 			return null;
