@@ -22,6 +22,7 @@ namespace UnityEngine
 		static Dictionary<string, Func<GameObject>> prefab_builders = new Dictionary<string, Func<GameObject>>();
 		static Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 		static Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+		static Dictionary<Object, Object> remap_table;
 		static string pending_scene;
 		static bool pending_additive;
 		internal static int building_asset;
@@ -303,11 +304,12 @@ namespace UnityEngine
 			try
 			{
 				copy = CloneTree(src, null, map);
+				remap_table = map;
 				foreach (var pair in map)
 					if (pair.Value is Component && !(pair.Value is Transform)) Remap(pair.Value, map);
 				if (parent != null) copy.transform.SetParent(parent, worldSpace);
 			}
-			finally { awake_queue = outer; }
+			finally { awake_queue = outer; remap_table = null; }
 			if (outer != null) outer.AddRange(queue);
 			else foreach (var c in queue) Wake(c);
 			return original is GameObject ? (Object)copy : map[original];
@@ -365,6 +367,13 @@ namespace UnityEngine
 					f.SetValue(o, RemapValue(v, map));
 				}
 			}
+		}
+
+		/// <summary>While Instantiate copies values: the copy of o when o is in the copied tree.</summary>
+		internal static Object Remapped(Object o)
+		{
+			Object m;
+			return remap_table != null && remap_table.TryGetValue(o, out m) ? m : o;
 		}
 
 		static object RemapValue(object v, Dictionary<Object, Object> map)
