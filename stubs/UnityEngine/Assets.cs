@@ -44,3 +44,9 @@ namespace UnityEngine
 		public Material(Material source) { shader = source.shader; name = source.name; }
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>Stand-in for the immediate-mode GUI's text style; nothing is drawn.</summary>
+	public class GUIStyle { }
+}
