@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using MyApplication.Label;
 
 /// <summary>
 /// A list of rows, the child objects of this item in order, in one column (x is always 0), with a
@@ -50,15 +49,7 @@ public class MenuItemList : Selectable, SelectableInterface, IPointerClickHandle
         return x == 0 && 0 <= y && y < transform.childCount ? transform.GetChild(y).gameObject : null;
     }
 
-    public void SetAutoControl()
-    {
-        Navigation nav = navigation;
-        if (nav.mode != Navigation.Mode.Explicit)
-        {
-            nav.mode = Navigation.Mode.Automatic;
-            navigation = nav;
-        }
-    }
+    public void SetAutoControl() { MenuItemCommon.SetAutoControl(this); }
 
     public override void OnSelect(BaseEventData eventData)
     {
@@ -68,11 +59,7 @@ public class MenuItemList : Selectable, SelectableInterface, IPointerClickHandle
         {
             SelectItem(0, 0);
         }
-        PlaySelectSE();
-        if (parent_)
-        {
-            parent_.OnButtonSelected(this);
-        }
+        MenuItemCommon.ReportSelected(this, parent_, select_se_);
     }
 
     public override void OnDeselect(BaseEventData eventData)
@@ -134,11 +121,5 @@ public class MenuItemList : Selectable, SelectableInterface, IPointerClickHandle
         }
     }
 
-    private void PlaySelectSE()
-    {
-        if (select_se_ && MyApplication.SoundManager.Instance)
-        {
-            MyApplication.SoundManager.Instance.PlaySE(SE.BUTTON);
-        }
-    }
+    private void PlaySelectSE() { MenuItemCommon.PlaySelectSE(select_se_); }
 }

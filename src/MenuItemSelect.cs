@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using MyApplication.Label;
 
 /// <summary>
 /// A menu item that shows one of its text labels in its "Text" and "Text2" children. Left/Right
@@ -56,28 +55,13 @@ public class MenuItemSelect : Selectable, SelectableInterface, IPointerClickHand
         }
     }
 
-    public void SetAutoControl()
-    {
-        Navigation nav = navigation;
-        if (nav.mode != Navigation.Mode.Explicit)
-        {
-            nav.mode = Navigation.Mode.Automatic;
-            navigation = nav;
-        }
-    }
+    public void SetAutoControl() { MenuItemCommon.SetAutoControl(this); }
 
     public override void OnSelect(BaseEventData eventData)
     {
         base.OnSelect(eventData);
         highlighted_ = true;
-        if (select_se_ && MyApplication.SoundManager.Instance)
-        {
-            MyApplication.SoundManager.Instance.PlaySE(SE.BUTTON);
-        }
-        if (parent_)
-        {
-            parent_.OnButtonSelected(this);
-        }
+        MenuItemCommon.ReportSelected(this, parent_, select_se_);
     }
 
     public override void OnDeselect(BaseEventData eventData)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using MyApplication.Label;
 
 /// <summary>
 /// A menu slider. Left/Right while it is selected change the value by a step and report
@@ -25,28 +24,13 @@ public class MenuItemSlider : Slider, SelectableInterface
     public float GetValue() { return value; }
     public void SetValue(float new_value) { SetValueWithoutNotify(new_value); }
 
-    public void SetAutoControl()
-    {
-        Navigation nav = navigation;
-        if (nav.mode != Navigation.Mode.Explicit)
-        {
-            nav.mode = Navigation.Mode.Automatic;
-            navigation = nav;
-        }
-    }
+    public void SetAutoControl() { MenuItemCommon.SetAutoControl(this); }
 
     public override void OnSelect(BaseEventData eventData)
     {
         base.OnSelect(eventData);
         highlighted_ = true;
-        if (select_se_ && MyApplication.SoundManager.Instance)
-        {
-            MyApplication.SoundManager.Instance.PlaySE(SE.BUTTON);
-        }
-        if (parent_)
-        {
-            parent_.OnButtonSelected(this);
-        }
+        MenuItemCommon.ReportSelected(this, parent_, select_se_);
     }
 
     public override void OnDeselect(BaseEventData eventData)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using MyApplication.Label;
 
 /// <summary>
 /// A row of tab items, the children "Item0", "Item1", ... of this object, with one selected index.
@@ -56,28 +55,13 @@ public class MenuItemTab : Selectable, SelectableInterface, IPointerClickHandler
         }
     }
 
-    public void SetAutoControl()
-    {
-        Navigation nav = navigation;
-        if (nav.mode != Navigation.Mode.Explicit)
-        {
-            nav.mode = Navigation.Mode.Automatic;
-            navigation = nav;
-        }
-    }
+    public void SetAutoControl() { MenuItemCommon.SetAutoControl(this); }
 
     public override void OnSelect(BaseEventData eventData)
     {
         base.OnSelect(eventData);
         highlighted_ = true;
-        if (select_se_ && MyApplication.SoundManager.Instance)
-        {
-            MyApplication.SoundManager.Instance.PlaySE(SE.BUTTON);
-        }
-        if (parent_)
-        {
-            parent_.OnButtonSelected(this);
-        }
+        MenuItemCommon.ReportSelected(this, parent_, select_se_);
     }
 
     public override void OnDeselect(BaseEventData eventData)

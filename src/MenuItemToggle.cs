@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using MyApplication.Label;
 
 /// <summary>
 /// A menu toggle. A click or Submit flips it and reports OnValueChanged to the group;
@@ -27,28 +26,13 @@ public class MenuItemToggle : Toggle, SelectableInterface
     public float GetValue() { return isOn ? 1.0f : 0.0f; }
     public void SetValueAsBool(bool on) { SetIsOnWithoutNotify(on); }
 
-    public void SetAutoControl()
-    {
-        Navigation nav = navigation;
-        if (nav.mode != Navigation.Mode.Explicit)
-        {
-            nav.mode = Navigation.Mode.Automatic;
-            navigation = nav;
-        }
-    }
+    public void SetAutoControl() { MenuItemCommon.SetAutoControl(this); }
 
     public override void OnSelect(BaseEventData eventData)
     {
         base.OnSelect(eventData);
         highlighted_ = true;
-        if (select_se_ && MyApplication.SoundManager.Instance)
-        {
-            MyApplication.SoundManager.Instance.PlaySE(SE.BUTTON);
-        }
-        if (parent_)
-        {
-            parent_.OnButtonSelected(this);
-        }
+        MenuItemCommon.ReportSelected(this, parent_, select_se_);
     }
 
     public override void OnDeselect(BaseEventData eventData)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// A menu item that a ButtonGroup collects. The item reports clicks, value changes and its
@@ -29,4 +30,39 @@ public interface SelectableInterface
 
     /// <summary>The item's value: slider position, 1 or 0 for a toggle, label or tab index, list row.</summary>
     float GetValue();
+}
+
+/// <summary>
+/// What every kind of menu item does alike.
+/// </summary>
+public static class MenuItemCommon
+{
+    /// <summary>Automatic navigation, unless the item's links are explicit.</summary>
+    public static void SetAutoControl(Selectable item)
+    {
+        Navigation nav = item.navigation;
+        if (nav.mode != Navigation.Mode.Explicit)
+        {
+            nav.mode = Navigation.Mode.Automatic;
+            item.navigation = nav;
+        }
+    }
+
+    public static void PlaySelectSE(bool enabled)
+    {
+        if (enabled && MyApplication.SoundManager.Instance)
+        {
+            MyApplication.SoundManager.Instance.PlaySE(MyApplication.Label.SE.BUTTON);
+        }
+    }
+
+    /// <summary>Plays the select sound and reports the selection to the item's group.</summary>
+    public static void ReportSelected(SelectableInterface item, ButtonGroup parent, bool select_se)
+    {
+        PlaySelectSE(select_se);
+        if (parent)
+        {
+            parent.OnButtonSelected(item);
+        }
+    }
 }
