@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using MyApplication;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// The extras reached from the title menu, played in the Player: chapter select, art gallery and
+// concert hall.
+[Collection("Player")]
+public class ExtraTests
+{
+    static GamePlayer ToTitle(GamePlayer player)
+    {
+        player.Start("SplashScene");
+        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
+        player.Wait(1);
+        return player;
+    }
+
+    /// <summary>Boots with a fresh save, sets the flags as the game does, saves and restarts.</summary>
+    static GamePlayer Boot(params string[] flags)
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "extra-" + Guid.NewGuid()));
+        var player = ToTitle(new GamePlayer());
+        foreach (var flag in flags) UserData.Instance.SetNovelFlag(flag, 1);
+        var save = UserData.Instance.SaveSystemData();
+        for (int i = 0; i < 600 && !save.is_finished; i++) player.Frames(1);
+        return ToTitle(new GamePlayer());
+    }
+
+    [Fact]
+    public void ChapterMenuPagesAndStartsAChapterAtItsLabel()
+    {
+        var player = Boot("sf.mainprologue", "sf.chapter2", "sf.chapter3");
+        player.Step("click Chapter");
+        Assert.Contains("movie: MOV_chapter_1st.mp4", player.Screen());
+        player.Wait(2);
+        player.Step("Cancel");
+        player.Wait(2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+
+        player.Step("click Chapter");
+        player.Wait(2);
+        Assert.Contains("text TitleLeft: 第一章", player.Screen());
+        Assert.Contains("text TitleRight: 第二章", player.Screen());
+        player.Step("R1");
+        Assert.Contains("movie: MOV_chapter_3rd.mp4", player.Screen());
+        player.Wait(2);
+        Assert.Contains("text TitleLeft: 第三章", player.Screen());
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("text TitleRight"));
+        player.Step("R1");
+        Assert.DoesNotContain("movie: MOV_chapter_4th.mp4", player.Screen());
+        player.Step("click ButtonRight");
+        player.Step("L1");
+        Assert.Contains("movie: MOV_chapter_3rd_re.mp4", player.Screen());
+        player.Wait(2);
+
+        player.Step("click ButtonRight");
+        var start = TransitionManager.Instance.novelscene_init_data_;
+        for (int i = 0; i < 600 && start.script_name == ""; i++) player.Frames(1);
+        Assert.Equal("scenario", start.script_name);
+        Assert.Equal("*chapter2", start.jump_target);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ChapterStaysLockedWithoutThePrologueFlag()
+    {
+        var player = Boot();
+        player.Step("click Chapter");
+        player.Wait(2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+    }
+
+    [Fact]
+    public void ArtGalleryShowsPicturesCaptionsAndMovies()
+    {
+        var player = Boot("sf.fataend");
+        player.Step("click ArtGallery");
+        Assert.Contains("image Image: thumb_garden", player.Screen());
+        player.Step("Down");
+        player.Step("Submit");
+        player.Wait(1);
+        Assert.Contains("image MainImage: room_day", player.Screen());
+        Assert.Contains("text Text: Another", player.Screen());
+        player.Step("Triangle");
+        Assert.DoesNotContain("text Text: Another", player.Screen());
+        player.Step("Triangle");
+        player.Step("Submit");
+        player.Wait(1);
+        Assert.Contains("image MainImage: room_night", player.Screen());
+        player.Step("R1");
+        player.Wait(1);
+        Assert.Contains("image MainImage: garden", player.Screen());
+        player.Step("R1");
+        Assert.Contains("movie: MOV_gallery_stairs.mp4", player.Screen());
+        player.Wait(1);
+        player.Step("Cancel");
+        player.Wait(2);
+        Assert.Contains("movie: MOV_config_effect.mp4", player.Screen());
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("image MainImage"));
+
+        player.Step("R1");
+        Assert.DoesNotContain("image Image: thumb_room", player.Screen());
+        player.Wait(1);
+        player.Step("L1");
+        Assert.Contains("image Image: thumb_room", player.Screen());
+        player.Wait(1);
+        player.Step("Cancel");
+        player.Wait(1);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ConcertHallPlaysTracksAndShowsLyrics()
+    {
+        var player = Boot("sf.fataend");
+        player.Step("click ConcertHall");
+        Assert.Contains("text Text: 曲その18", player.Screen());
+        player.Step("Down");
+        player.Step("Down");
+        player.Step("Submit");
+        Assert.Contains("text PlayingBGMText: 01. 曲その2", player.Screen());
+        Assert.Contains("bgm: M-2", player.Screen());
+        player.Step("Triangle");
+        Assert.Contains("image MainImage: lyric_02", player.Screen());
+        player.Step("Submit");
+        Assert.DoesNotContain("image MainImage: lyric_02", player.Screen());
+        player.Wait(1);
+
+        player.Step("click ConcertHallMenu/ButtonList/Item3");
+        Assert.Contains("bgm: M-3", player.Screen());
+        player.Step("click ConcertHallMenu/ButtonList/Item1");
+        Assert.Contains("bgm: M-2", player.Screen());
+        player.Step("click ConcertHallMenu/ButtonList/Item2");
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("bgm:") || l.StartsWith("text PlayingBGMText"));
+        player.Step("click ConcertHallMenu/ButtonList/Item2");
+        Assert.Contains("bgm: M-2", player.Screen());
+        player.Step("click ConcertHallMenu/ButtonList/Item0");
+        for (int i = 0; i < 120 && !player.Screen().Contains("bgm: M-3"); i++) player.Frames(1);
+        Assert.Contains("text PlayingBGMText: 02. 曲その3", player.Screen());
+
+        player.Step("R1");
+        Assert.Contains("text Text: 曲その19", player.Screen());
+        player.Step("click ConcertHallTextButton (5)");
+        player.Step("Cancel");
+        player.Wait(1);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Empty(Engine.Errors);
+    }
+}
