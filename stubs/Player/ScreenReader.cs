@@ -1,6 +1,6 @@
 // The Player's screen, as text: the active scene, every visible text with its object's name, the
-// selected item, the music, voices and sounds playing, the images shown with their sprites and a
-// playing movie.
+// selected item, slider values and chosen tabs, the music, voices and sounds playing, the images
+// shown with their sprites and a playing movie.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -48,6 +48,11 @@ namespace Player
 			var image = c as Image;
 			if (image != null && image.enabled && image.overrideSprite != null && Alpha(image) > 0)
 				return "image " + c.name + ": " + image.overrideSprite.name;
+			var slider = c as Slider;
+			if (slider != null) return "slider " + c.name + ": " + slider.value.ToString("0.0#", System.Globalization.CultureInfo.InvariantCulture);
+			var tab = c as MenuItemTab;
+			var item = tab != null ? tab.GetItem((int)tab.GetValue()) : null;
+			if (item != null) return "tab " + c.name + ": " + item.GetComponentInChildren<TMP_Text>().text;
 			var video = c as VideoPlayer;
 			if (video != null && video.isPlaying)
 				return "movie: " + System.IO.Path.GetFileName(video.url);
