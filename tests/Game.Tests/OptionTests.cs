@@ -44,4 +44,17 @@ public class OptionTests
         Assert.Contains("tab MainTab: テキスト", player.Screen());
         Assert.Contains("slider TextDispSpeed: 0.7", player.Screen());
     }
+
+    [Fact]
+    public void DecideOnTheButtonLayoutSwapsItAndStays()
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "option-" + Guid.NewGuid()));
+        var player = OpenOptions();
+        Steps(player, "L1", "L1", "Down", "Down", "Down", "Down", "Submit");
+        Assert.Contains("text Text: 欧米式", player.Screen());
+        Assert.Contains("image Caption(Clone): Button_O", player.Screen());
+        player.Step("Cancel");
+        Assert.Contains("text Text: 日本式", player.Screen());
+        Assert.Equal("OptionMenuScene", Engine.ActiveScene);
+    }
 }

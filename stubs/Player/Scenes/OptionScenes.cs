@@ -1,5 +1,6 @@
 // Stand-ins for the options screen: the scene "OptionMenuScene", the prefab "OptionMenuRoot" that
 // the novel scene puts over the game (both the same objects), and the prefab of a button caption.
+// The menu comes before the EventSystem: it reads a press before the EventSystem acts on it.
 using MyApplication;
 using MyApplication.Label;
 using TMPro;
@@ -15,8 +16,8 @@ namespace Player
 			Engine.RegisterScene("OptionMenuScene", () =>
 			{
 				Build.Obj("GlobalObjectCreator", null, typeof(GlobalObjectCreator));
-				Build.EventSystem();
 				OptionMenu();
+				Build.EventSystem();
 				Build.CommonDialog();
 			});
 			Engine.RegisterPrefab("OptionMenuRoot", OptionMenu);
