@@ -33,10 +33,22 @@ public static class MyInput
     static Dictionary<Label, int> repeat_frame_ = new Dictionary<Label, int>();
     static Dictionary<Label, bool> repeat_result_ = new Dictionary<Label, bool>();
 
+    static int swap_frame_ = -1;
+    static bool swap_;
+
+    /// <summary>
+    /// The swap flag is read once a frame, so a press that changes it reads the same for every
+    /// reader of that frame.
+    /// </summary>
     static string ButtonName(Label label)
     {
-        MyApplication.UserData user_data = MyApplication.UserData.Instance;
-        if (user_data && user_data.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN))
+        if (swap_frame_ != Time.frameCount)
+        {
+            MyApplication.UserData user_data = MyApplication.UserData.Instance;
+            swap_ = user_data && user_data.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN);
+            swap_frame_ = Time.frameCount;
+        }
+        if (swap_)
         {
             if (label == Label.Submit) return "Cancel";
             if (label == Label.Cancel) return "Submit";

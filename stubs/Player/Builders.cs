@@ -8,6 +8,7 @@ namespace Player
 		{
 			BootScenes.Register();
 			ExtraScenes.Register();
+			OptionScenes.Register();
 		}
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-ins for the extras scenes (ChapterMenu, ArtGalleryScene, ConcertHallScene) and the button
-// caption prefab that ButtonCaptionUI loads from Resources/ButtonCaption/Caption.
+// Stand-ins for the extras scenes (ChapterMenu, ArtGalleryScene, ConcertHallScene).
 using MyApplication;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,17 +13,6 @@ namespace Player
 			Engine.RegisterScene("ChapterMenu", Chapter);
 			Engine.RegisterScene("ArtGalleryScene", ArtGallery);
 			Engine.RegisterScene("ConcertHallScene", ConcertHall);
-			Engine.RegisterPrefab("ButtonCaption/Caption", ExtraCaption);
-		}
-
-		/// <summary>One button hint: its icon (an Image and the button) and its "Text".</summary>
-		static GameObject ExtraCaption()
-		{
-			var go = Build.Obj("Caption");
-			var icon = Build.Image("Icon", go.transform);
-			icon.gameObject.AddComponent<MyButton>().targetGraphic = icon;
-			Build.Text("Text", go.transform);
-			return go;
 		}
 
 		/// <summary>A menu button that TweenDispControl shows and hides.</summary>
