@@ -7,6 +7,7 @@ namespace Player
 		public static void RegisterAll()
 		{
 			BootScenes.Register();
+			NovelScenes.Register();
 		}
 	}
 }
