@@ -1,6 +1,6 @@
 // The Player's screen, as text: the active scene, every visible text with its object's name, the
-// selected item, the music, voices and sounds playing, the images shown with their sprites and a
-// playing movie.
+// selected item, the music, voices and sounds playing, the images shown with their sprites, a
+// playing effect or movie, and a quake.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +30,8 @@ namespace Player
 			}
 			var es = EventSystem.current;
 			if (es != null && es.currentSelectedGameObject != null) lines.Add("selected: " + es.currentSelectedGameObject.name);
+			var quake = Object.FindObjectOfType<QuakeControlManager>();
+			if (quake != null && typeof(QuakeControlManager).GetField("targets_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(quake) != null) lines.Add("quake");
 			lines.AddRange(Sounds());
 			return lines;
 		}
@@ -48,6 +50,9 @@ namespace Player
 			var image = c as Image;
 			if (image != null && image.enabled && image.overrideSprite != null && Alpha(image) > 0)
 				return "image " + c.name + ": " + image.overrideSprite.name;
+			var particles = c as ParticleSystem;
+			if (particles != null && (bool)typeof(ParticleSystem).GetField("m_playing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(particles))
+				return "effect: " + c.transform.parent.name;
 			var video = c as VideoPlayer;
 			if (video != null && video.isPlaying)
 				return "movie: " + System.IO.Path.GetFileName(video.url);

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Animator and ParticleSystem. There are no animation clips: a state that
 // is played runs for a fixed half second of unscaled time (menus animate while the game is paused
-// with timeScale 0); its normalized time keeps counting past 1. Particles are not drawn.
+// with timeScale 0); its normalized time keeps counting past 1. Particles are not drawn; a played system only
+// records that it plays.
 namespace UnityEngine
 {
 	public struct AnimatorStateInfo
@@ -27,6 +28,7 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public void Play(bool withChildren) { }
+		internal bool m_playing;
+		public void Play(bool withChildren) { m_playing = true; }
 	}
 }

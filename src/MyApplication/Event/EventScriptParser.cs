@@ -495,7 +495,7 @@ public class EventScriptParser : MonoBehaviour
 
 		private class ChoiceExecCommand : CommandBase
 		{
-			public const string tag = "Choice_exec";
+			public const string tag = "Choice_Exec";
 			
 			public ChoiceExecCommand(string str)
 			{
@@ -665,7 +665,7 @@ public class EventScriptParser : MonoBehaviour
 			private string name;
 			private string locatey;
 			private string locatex;
-			public const string tag = "Motion_define";
+			public const string tag = "Motion_Define";
 			private int loop = -1;
 			private int loopy = -1;
 			private int loopx = -1;
@@ -694,7 +694,7 @@ public class EventScriptParser : MonoBehaviour
 			private string motion;
 			private string page;
 			private bool wait;
-			public const string tag = "Char_motion_start";
+			public const string tag = "Char_Motion_Start";
 
 			public Char_motion_startCommand(string str, EventScriptParser script) 
 			{
@@ -723,7 +723,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			private string name;
 			private string page;
-			public const string tag = "Char_motion_stop";
+			public const string tag = "Char_Motion_Stop";
 
 			public Char_motion_stopCommand(string str, EventScriptParser script) 
 			{
@@ -743,7 +743,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			private string page;
 			private bool lastpos;
-			public const string tag = "Motion_stop";
+			public const string tag = "Motion_Stop";
 
 			public Motion_stopCommand(string str, EventScriptParser script) 
 			{
@@ -763,7 +763,7 @@ public class EventScriptParser : MonoBehaviour
 			private string name;
 			private int time;
 			private int relx;
-			public const string tag = "Char_align";
+			public const string tag = "Char_Align";
 			
 			public Char_alignCommand(string str, EventScriptParser script) 
 			{
@@ -787,7 +787,7 @@ public class EventScriptParser : MonoBehaviour
 		private class Char_PopdownCommand : CommandBase
 		{
 			private string name;
-			public const string tag = "Char_popdown_one";
+			public const string tag = "Char_Popdown_One";
 
 			public Char_PopdownCommand(string str) 
 			{
@@ -814,7 +814,7 @@ public class EventScriptParser : MonoBehaviour
 			private int aligntime = 300;
 			private int alignaccel = -2;
 			private string dispalign = null;
-			public const string tag = "Char_setopt";
+			public const string tag = "Char_Setopt";
 			
 			public Char_SetOptCommand(string str, EventScriptParser script) 
 			{
@@ -836,7 +836,7 @@ public class EventScriptParser : MonoBehaviour
 			public string name;
 			public Vector2 initpos = new Vector2();
 			public Vector4 coordinate;
-			public const string tag = "Char_reg";
+			public const string tag = "Char_Reg";
 			
 			public Char_RegCommand(string str, EventScriptParser script) 
 			{
@@ -854,7 +854,7 @@ public class EventScriptParser : MonoBehaviour
 
 		private class Char_TransCommand : CommandBase
 		{
-			public const string tag = "Char_trans";
+			public const string tag = "Char_Trans";
 
 			public Char_TransCommand(string str) 
 			{
@@ -1010,7 +1010,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			public string name;
 			public string to;
-			public const string tag = "Char_erase";
+			public const string tag = "Char_Erase";
 
 			public Char_EraseCommand(string str) 
 			{
@@ -1071,7 +1071,7 @@ public class EventScriptParser : MonoBehaviour
 			{
 				NovelPageManager page_manager = GameObject.Find("NovelSceneRoot").GetComponent<NovelPageManager>();
 				page_manager.Backlay();
-				yield break;
+				yield return null;
 			}
 		}
 
@@ -3976,7 +3976,7 @@ public class EventScriptParser : MonoBehaviour
 				var text_info = culture_info.TextInfo;
 				var raw_command_name = GetCommandName(command);
 				// Tag names are matched title-cased with the current culture, so "jump", "JUMP"
-				// and "Jump" all map to "Jump"; the tag constants must be in this form.
+				// and "Jump" all map to "Jump", and "char_reg" to "Char_Reg"; the tag constants must be in this form.
 				var command_name = text_info.ToTitleCase(raw_command_name);
 				
 				if(command_name == "Macro")

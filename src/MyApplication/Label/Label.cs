@@ -208,5 +208,7 @@ namespace MyApplication.Label
     public enum VOICE
     {
         INVALID = -1,
+        A001_0001,
+        A002_0001,
     }
 }

@@ -111,6 +111,7 @@ namespace Player
 			Build.Obj("Scroller", log.transform);
 			log.AddComponent<BackLog>();
 			Build.CommonDialog();
+			NovelMedia.Build();
 		}
 	}
 }

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MyApplication;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// A scenario's pictures and sound played in the Player: background layers and transitions,
+// characters, the face in the window, music, sounds, voices, quake, petals, a movie, loadscene.
+[Collection("Player")]
+public class MediaTests
+{
+    static GamePlayer StartScenario(string name, params UserData.Flags[] flags)
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid()));
+        var player = new GamePlayer();
+        player.Start("SplashScene");
+        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
+        player.Wait(1);
+        foreach (var flag in flags) UserData.Instance.SetFlag(flag, true);
+        TransitionManager.Instance.RequestNovelScene(name);
+        for (int i = 0; i < 600 && Engine.ActiveScene != "NovelScene"; i++) player.Frames(1);
+        player.Wait(3);
+        return player;
+    }
+
+    static List<string> Next(GamePlayer player, float seconds)
+    {
+        player.Press("Submit");
+        player.Wait(seconds);
+        return player.Screen();
+    }
+
+    [Fact]
+    public void ScenarioShowsLayersCharactersAndSound()
+    {
+        var player = StartScenario("media", UserData.Flags.MUTE_JACOPO);
+        var screen = player.Screen();
+        Assert.Contains("image ScriptImage_-1: room_day", screen);
+        Assert.Contains("bgm: m1", screen);
+
+        screen = Next(player, 0.5f);
+        Assert.Contains("image CharaBody_mia: mia_a01", screen);
+        Assert.Contains("voice: A001_0001", screen);
+        Assert.Contains("se: BELL", screen);
+        player.Wait(1);
+
+        screen = Next(player, 1.5f);
+        Assert.Contains("image CharaBody_ren: ren_a01", screen);
+        Assert.Contains("image CharaBody_mia: mia_a02", screen);
+
+        screen = Next(player, 0.6f);
+        Assert.Contains("image FaceImage01: mia_f01", screen);
+        player.Wait(0.5f);
+        Assert.Contains("bgm: m2", player.Screen());
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("voice"));
+        player.Wait(1);
+
+        screen = Next(player, 0.6f);
+        Assert.Contains("image ScriptImage_-1: room_night", screen);
+        Assert.Contains("image ScriptImage_-1: room_day", screen);
+        player.Wait(1);
+        screen = player.Screen();
+        Assert.DoesNotContain("image ScriptImage_-1: room_day", screen);
+        Assert.DoesNotContain("image CharaBody_ren: ren_a01", screen);
+        Assert.DoesNotContain("bgm: m2", screen);
+
+        screen = Next(player, 1);
+        Assert.Contains("quake", screen);
+        Assert.Contains("effect: PetalEffectClone", screen);
+        Assert.Contains("bgm: m2", screen);
+
+        screen = Next(player, 2);
+        Assert.Contains("image ScriptImage_0: garden", screen);
+        Assert.DoesNotContain(screen, l => l.StartsWith("image ScriptImage_-1") || l.StartsWith("image CharaBody") || l.StartsWith("effect") || l == "quake");
+        Assert.Contains("bgm: m3", screen);
+
+        screen = Next(player, 1);
+        Assert.Contains("movie: mov_sample.mp4", screen);
+        for (int i = 0; i < 4 && Engine.ActiveScene == "NovelScene"; i++) Next(player, 2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Empty(Engine.Errors);
+    }
+}
