@@ -11,9 +11,11 @@ using Xunit;
 [Collection("Player")]
 public class MediaTests
 {
-    static GamePlayer StartScenario(string name, params UserData.Flags[] flags)
+    static string NewHome() { return Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid()); }
+
+    static GamePlayer StartScenario(string name, string home, params UserData.Flags[] flags)
     {
-        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid()));
+        Environment.SetEnvironmentVariable("HOME", home);
         var player = new GamePlayer();
         player.Start("SplashScene");
         for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
@@ -35,7 +37,7 @@ public class MediaTests
     [Fact]
     public void ScenarioShowsLayersCharactersAndSound()
     {
-        var player = StartScenario("media", UserData.Flags.MUTE_JACOPO);
+        var player = StartScenario("media", NewHome(), UserData.Flags.MUTE_JACOPO);
         var screen = player.Screen();
         Assert.Contains("image ScriptImage_-1: room_day", screen);
         Assert.Contains("bgm: m1", screen);
@@ -81,5 +83,19 @@ public class MediaTests
         for (int i = 0; i < 4 && Engine.ActiveScene == "NovelScene"; i++) Next(player, 2);
         Assert.Equal("TitleMenuScene", Engine.ActiveScene);
         Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void MovieIsSkippedOnlyOnceRead()
+    {
+        string home = NewHome();
+        for (int run = 0; run < 2; run++)
+        {
+            var player = StartScenario("media", home);
+            for (int i = 0; i < 6; i++) Next(player, 2);
+            Assert.Contains("movie: mov_sample.mp4", Next(player, 0.7f));
+            Assert.Equal(run == 0, Next(player, 0.2f).Contains("movie: mov_sample.mp4"));
+            for (int i = 0; i < 4 && Engine.ActiveScene == "NovelScene"; i++) Next(player, 2);
+        }
     }
 }
