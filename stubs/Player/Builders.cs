@@ -9,6 +9,7 @@ namespace Player
 			BootScenes.Register();
 			ExtraScenes.Register();
 			OptionScenes.Register();
+			NovelScenes.Register();
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // The Player's screen, as text: the active scene, every visible text with its object's name, the
 // selected item, slider values and chosen tabs, the music, voices and sounds playing, the images
-// shown with their sprites and a playing movie.
+// shown with their sprites, a playing effect or movie, and a quake.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +30,8 @@ namespace Player
 			}
 			var es = EventSystem.current;
 			if (es != null && es.currentSelectedGameObject != null) lines.Add("selected: " + es.currentSelectedGameObject.name);
+			var quake = Object.FindObjectOfType<QuakeControlManager>();
+			if (quake != null && typeof(QuakeControlManager).GetField("targets_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(quake) != null) lines.Add("quake");
 			lines.AddRange(Sounds());
 			return lines;
 		}
@@ -54,6 +56,9 @@ namespace Player
 			var item = tab != null ? tab.GetItem((int)tab.GetValue()) : null;
 			var label = item != null ? item.GetComponentInChildren<TMP_Text>() : null;
 			if (label != null) return "tab " + c.name + ": " + label.text;
+			var particles = c as ParticleSystem;
+			if (particles != null && (bool)typeof(ParticleSystem).GetField("m_playing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(particles))
+				return "effect: " + c.transform.parent.name;
 			var video = c as VideoPlayer;
 			if (video != null && video.isPlaying)
 				return "movie: " + System.IO.Path.GetFileName(video.url);
