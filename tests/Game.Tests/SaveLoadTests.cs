@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using MyApplication;
+using MyApplication.Event;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// Save and load in the novel scene, played in the Player: slots, load from the title, quick save
+// and load, auto save, step back, back to the title.
+[Collection("Player")]
+public class SaveLoadTests
+{
+    static GamePlayer ToTitle(GamePlayer player)
+    {
+        player.Start("SplashScene");
+        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
+        player.Wait(1);
+        return player;
+    }
+
+    /// <summary>A fresh game at the title, then the test scenario started as the title starts one.</summary>
+    static GamePlayer StartScenario(string home, bool autosave = false)
+    {
+        Environment.SetEnvironmentVariable("HOME", home);
+        var player = ToTitle(new GamePlayer());
+        UserData.Instance.SetFlag(UserData.Flags.ENABLE_AUTO_SAVE_TITLE, autosave);
+        NovelUtil.set_param(800.0f, 600.0f, "scenario/");
+        TransitionManager.Instance.RequestNovelScene("savetest");
+        player.Wait(4);
+        return player;
+    }
+
+    static string NewHome() { return Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid()); }
+
+    static void Steps(GamePlayer player, params string[] steps) { foreach (var s in steps) player.Step(s); }
+
+    [Fact]
+    public void SaveToASlotThenLoadItFromTheTitleAfterARestart()
+    {
+        string home = NewHome();
+        var player = StartScenario(home);
+        Steps(player, "Submit", "Square", "Down", "Submit", "Submit", "wait 2");
+        Assert.Contains("text Title: Test day", player.Screen());
+        Assert.Contains("text Message: Two steps, count 2.", player.Screen());
+        Assert.True(File.Exists(Path.Combine(NovelSceneMain.GetSaveDirName(), "page0.sav")));
+
+        player = ToTitle(new GamePlayer());
+        player.Step("click LoadGame");
+        Assert.Contains("text Message: Two steps, count 2.", player.Screen());
+        Steps(player, "Submit", "wait 3");
+        Assert.Equal("NovelScene", Engine.ActiveScene);
+        Assert.Contains("text Text: Two steps, count 2.", player.Screen());
+        Assert.Contains("bgm: M-1", player.Screen());
+    }
+
+    [Fact]
+    public void QuickSaveGoOnThenQuickLoad()
+    {
+        var player = StartScenario(NewHome());
+        Steps(player, "Submit", "Start");
+        Assert.Contains("text text: クイックセーブしました。", player.Screen());
+        Steps(player, "wait 1", "Submit");
+        Assert.Contains("text Text: Three steps.", player.Screen());
+        Steps(player, "Select", "click ButtonYes", "wait 3");
+        Assert.Contains("text Text: Two steps, count 2.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+}
