@@ -153,6 +153,7 @@ public class ConsoleSaveManager : MonoBehaviour {
         }
         else
         {
+            loadWasDataFound = false;
             pageLoadComplete = true;
         }
 		

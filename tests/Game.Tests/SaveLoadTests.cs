@@ -25,6 +25,7 @@ public class SaveLoadTests
         Environment.SetEnvironmentVariable("HOME", home);
         var player = ToTitle(new GamePlayer());
         UserData.Instance.SetFlag(UserData.Flags.ENABLE_AUTO_SAVE_TITLE, autosave);
+        UserData.Instance.SetFlag(UserData.Flags.ENABLE_AUTO_SAVE_SELECT, autosave);
         NovelUtil.set_param(800.0f, 600.0f, "scenario/");
         TransitionManager.Instance.RequestNovelScene("savetest");
         player.Wait(4);
@@ -64,6 +65,45 @@ public class SaveLoadTests
         Assert.Contains("text Text: Three steps.", player.Screen());
         Steps(player, "Select", "click ButtonYes", "wait 3");
         Assert.Contains("text Text: Two steps, count 2.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AutoSavesAtTheTitleAndAtAChoice()
+    {
+        var player = StartScenario(NewHome(), true);
+        Steps(player, "Submit", "Submit", "Submit", "Submit", "Square", "Down", "Down", "Submit");
+        Assert.Contains("text PageText: オートセーブ", player.Screen());
+        Assert.Equal(2, player.Screen().FindAll(l => l == "text Title: Test day").Count);
+        Assert.Contains("text Message: Four steps.", player.Screen());
+    }
+
+    [Fact]
+    public void StepBackReturnsToThePreviousLabel()
+    {
+        var player = StartScenario(NewHome());
+        Steps(player, "Submit", "Submit", "Submit", "Up", "click ButtonBackSkip", "wait 3");
+        Assert.Contains("text Text: Two steps, count 2.", player.Screen());
+        Assert.DoesNotContain("text Text: Four steps.", player.Screen());
+    }
+
+    [Fact]
+    public void PauseTitleSavesSystemDataAndReturnsToTheTitle()
+    {
+        var player = StartScenario(NewHome());
+        string master = Path.Combine(NovelSceneMain.GetSaveDirName(), "master.sav");
+        DateTime before = File.GetLastWriteTimeUtc(master);
+        Steps(player, "Square", "Down", "Down", "Down", "Down", "Down", "Submit", "wait 2");
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.True(File.GetLastWriteTimeUtc(master) > before);
+    }
+
+    [Fact]
+    public void QuickLoadWithoutAQuickSaveSaysSoAfterASlotSave()
+    {
+        var player = StartScenario(NewHome());
+        Steps(player, "Square", "Down", "Submit", "Submit", "wait 2", "Cancel", "Cancel", "Up", "click ButtonQuickLoad", "click ButtonYes", "wait 2");
+        Assert.Contains("text text: クイックセーブデータがありません。", player.Screen());
         Assert.Empty(Engine.Errors);
     }
 }

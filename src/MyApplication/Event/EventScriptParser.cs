@@ -3977,7 +3977,7 @@ public class EventScriptParser : MonoBehaviour
 				var raw_command_name = GetCommandName(command);
 				// Tag names are matched title-cased with the current culture, so "jump", "JUMP"
 				// and "Jump" all map to "Jump"; the tag constants must be in this form.
-				var command_name = text_info.ToTitleCase(raw_command_name);
+				var command_name = System.Text.RegularExpressions.Regex.Replace(text_info.ToTitleCase(raw_command_name), "_.*", m => m.Value.ToLower());
 				
 				if(command_name == "Macro")
 				{
