@@ -10,6 +10,7 @@ namespace Player
 			ExtraScenes.Register();
 			OptionScenes.Register();
 			NovelScenes.Register();
+			SaveScenes.Register();
 		}
 	}
 }
