@@ -495,7 +495,7 @@ public class EventScriptParser : MonoBehaviour
 
 		private class ChoiceExecCommand : CommandBase
 		{
-			public const string tag = "Choice_exec";
+			public const string tag = "Choice_Exec";
 			
 			public ChoiceExecCommand(string str)
 			{
@@ -665,7 +665,7 @@ public class EventScriptParser : MonoBehaviour
 			private string name;
 			private string locatey;
 			private string locatex;
-			public const string tag = "Motion_define";
+			public const string tag = "Motion_Define";
 			private int loop = -1;
 			private int loopy = -1;
 			private int loopx = -1;
@@ -694,7 +694,7 @@ public class EventScriptParser : MonoBehaviour
 			private string motion;
 			private string page;
 			private bool wait;
-			public const string tag = "Char_motion_start";
+			public const string tag = "Char_Motion_Start";
 
 			public Char_motion_startCommand(string str, EventScriptParser script) 
 			{
@@ -723,7 +723,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			private string name;
 			private string page;
-			public const string tag = "Char_motion_stop";
+			public const string tag = "Char_Motion_Stop";
 
 			public Char_motion_stopCommand(string str, EventScriptParser script) 
 			{
@@ -743,7 +743,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			private string page;
 			private bool lastpos;
-			public const string tag = "Motion_stop";
+			public const string tag = "Motion_Stop";
 
 			public Motion_stopCommand(string str, EventScriptParser script) 
 			{
@@ -763,7 +763,7 @@ public class EventScriptParser : MonoBehaviour
 			private string name;
 			private int time;
 			private int relx;
-			public const string tag = "Char_align";
+			public const string tag = "Char_Align";
 			
 			public Char_alignCommand(string str, EventScriptParser script) 
 			{
@@ -787,7 +787,7 @@ public class EventScriptParser : MonoBehaviour
 		private class Char_PopdownCommand : CommandBase
 		{
 			private string name;
-			public const string tag = "Char_popdown_one";
+			public const string tag = "Char_Popdown_One";
 
 			public Char_PopdownCommand(string str) 
 			{
@@ -814,7 +814,7 @@ public class EventScriptParser : MonoBehaviour
 			private int aligntime = 300;
 			private int alignaccel = -2;
 			private string dispalign = null;
-			public const string tag = "Char_setopt";
+			public const string tag = "Char_Setopt";
 			
 			public Char_SetOptCommand(string str, EventScriptParser script) 
 			{
@@ -836,7 +836,7 @@ public class EventScriptParser : MonoBehaviour
 			public string name;
 			public Vector2 initpos = new Vector2();
 			public Vector4 coordinate;
-			public const string tag = "Char_reg";
+			public const string tag = "Char_Reg";
 			
 			public Char_RegCommand(string str, EventScriptParser script) 
 			{
@@ -854,7 +854,7 @@ public class EventScriptParser : MonoBehaviour
 
 		private class Char_TransCommand : CommandBase
 		{
-			public const string tag = "Char_trans";
+			public const string tag = "Char_Trans";
 
 			public Char_TransCommand(string str) 
 			{
@@ -1010,7 +1010,7 @@ public class EventScriptParser : MonoBehaviour
 		{
 			public string name;
 			public string to;
-			public const string tag = "Char_erase";
+			public const string tag = "Char_Erase";
 
 			public Char_EraseCommand(string str) 
 			{
@@ -1161,11 +1161,11 @@ public class EventScriptParser : MonoBehaviour
 						if(param_val != string.Empty)
 						{
 							// "%name|default" uses the argument when given and deletes the
-							// "|default" part up to the next space; without the argument the
+							// "|default" part up to the next space or bracket; without the argument the
 							// "%name|" prefix is removed so the default remains.
 							if(next_pos == end_pos + 1)
 							{
-								var delete_end_pos = edited_line.IndexOf(" ", next_pos);
+								var delete_end_pos = edited_line.IndexOfAny(new char[]{' ', ']', '['}, next_pos);
 								edited_line = edited_line.Remove(next_pos, delete_end_pos - next_pos);
 							}
 							edited_line = edited_line.Replace("%"+param_key, param_val);
@@ -1190,8 +1190,8 @@ public class EventScriptParser : MonoBehaviour
 						
 					}
 					
-					// Macro lines carry line index 0, so a Call inside a macro records line 0 as
-					// its return point rather than the call site.
+					// Macro lines carry line index 0; a Call inside a macro returns to the line
+					// after the macro call.
 					script.ParseLine(edited_line, ref command_list, ref iscript_comm_flag, 0, true);
 				}
 			}
@@ -1803,15 +1803,15 @@ public class EventScriptParser : MonoBehaviour
 			public CallCommand(string str, EventScriptParser script) 
 			{
 				target = getParam(str, "target", true);
-				line_number = script.script_reader_.reading_line_number;
+				line_number = script.script_reader_.reading_line_number + 1;
 			}
 
 			public override IEnumerator exec(EventScriptParser script)
 			{
 				if(script.jump_target_list.ContainsKey(target))
 				{
-					// The stored return point is the reader line at parse time, which is past this
-					// tag's line, so Return resumes after the Call.
+					// The stored return point is the line after the reader line at parse time, so
+					// Return resumes on the line after the Call.
 					script.jump_return_target_stack.Add(line_number);
 					script.JumpScript(string.Empty, target, true, -1);
 				}
@@ -3976,7 +3976,7 @@ public class EventScriptParser : MonoBehaviour
 				var text_info = culture_info.TextInfo;
 				var raw_command_name = GetCommandName(command);
 				// Tag names are matched title-cased with the current culture, so "jump", "JUMP"
-				// and "Jump" all map to "Jump"; the tag constants must be in this form.
+				// and "Jump" all map to "Jump", and "char_reg" to "Char_Reg"; the tag constants must be in this form.
 				var command_name = text_info.ToTitleCase(raw_command_name);
 				
 				if(command_name == "Macro")
