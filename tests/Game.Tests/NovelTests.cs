@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// New game from the main story's title: the novel scene plays the first scenario's text, a
+// macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file.
+[Collection("Player")]
+public class NovelTests
+{
+    [Fact]
+    public void NewGamePlaysTextChoiceFlagAndJump()
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
+        var player = new GamePlayer();
+        player.Start("SplashScene");
+        player.Wait(3);
+        foreach (var step in new[] { "Down", "Submit", "wait 2", "Down", "Submit", "wait 3" }) player.Step(step);
+        Assert.Equal("NovelScene", Engine.ActiveScene);
+        Assert.Contains("text Text: The kettle began to hum.", player.Screen());
+        Assert.Contains("text Text: Mika", player.Screen());
+
+        var seen = new List<string>();
+        for (int i = 0; i < 20 && !player.Screen().Contains("text Text: Stay inside"); i++)
+        {
+            player.Step("Submit");
+            seen.AddRange(player.Screen());
+        }
+        Assert.Contains("text Text: The kettle began to hum. / Steam rose slowly.", seen);
+        Assert.Contains("text ruby_text(Clone): small", seen);
+        Assert.Contains("text Text: Hello Sora / Hello friend", seen);
+        Assert.Contains("text Text: An aside.", seen);
+        Assert.Contains("text Text: Back from the aside.", seen);
+        Assert.Contains("text Text: Visits: 1, seen: 1.", seen);
+        Assert.Contains("text Text: Open the door", player.Screen());
+
+        player.Step("Down");
+        Assert.Contains("selected: Button0", player.Screen());
+        player.Step("Submit");
+        Assert.Contains("text Text: The door was open.", player.Screen());
+        Assert.DoesNotContain("text Text: Stay inside", player.Screen());
+        player.Step("Submit");
+        Assert.Contains("text Text: In the second file.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+}
