@@ -1161,11 +1161,11 @@ public class EventScriptParser : MonoBehaviour
 						if(param_val != string.Empty)
 						{
 							// "%name|default" uses the argument when given and deletes the
-							// "|default" part up to the next space; without the argument the
+							// "|default" part up to the next space or bracket; without the argument the
 							// "%name|" prefix is removed so the default remains.
 							if(next_pos == end_pos + 1)
 							{
-								var delete_end_pos = edited_line.IndexOf(" ", next_pos);
+								var delete_end_pos = edited_line.IndexOfAny(new char[]{' ', ']', '['}, next_pos);
 								edited_line = edited_line.Remove(next_pos, delete_end_pos - next_pos);
 							}
 							edited_line = edited_line.Replace("%"+param_key, param_val);
@@ -1190,8 +1190,8 @@ public class EventScriptParser : MonoBehaviour
 						
 					}
 					
-					// Macro lines carry line index 0, so a Call inside a macro records line 0 as
-					// its return point rather than the call site.
+					// Macro lines carry line index 0; a Call inside a macro returns to the line
+					// after the macro call.
 					script.ParseLine(edited_line, ref command_list, ref iscript_comm_flag, 0, true);
 				}
 			}
@@ -1803,15 +1803,15 @@ public class EventScriptParser : MonoBehaviour
 			public CallCommand(string str, EventScriptParser script) 
 			{
 				target = getParam(str, "target", true);
-				line_number = script.script_reader_.reading_line_number;
+				line_number = script.script_reader_.reading_line_number + 1;
 			}
 
 			public override IEnumerator exec(EventScriptParser script)
 			{
 				if(script.jump_target_list.ContainsKey(target))
 				{
-					// The stored return point is the reader line at parse time, which is past this
-					// tag's line, so Return resumes after the Call.
+					// The stored return point is the line after the reader line at parse time, so
+					// Return resumes on the line after the Call.
 					script.jump_return_target_stack.Add(line_number);
 					script.JumpScript(string.Empty, target, true, -1);
 				}
