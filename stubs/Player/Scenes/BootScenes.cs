@@ -42,6 +42,15 @@ namespace Player
 			});
 			Engine.RegisterPrefab("Prefabs/TransitionManager", () => Build.Obj("TransitionManager", null, typeof(TransitionManager)));
 			Engine.RegisterPrefab("Prefabs/QuakeControlManager", () => Build.Obj("QuakeControlManager", null, typeof(QuakeControlManager)));
+			// One button hint of ButtonCaptionUI: the icon button and its "Text"; it is clicked,
+			// never reached by the arrows.
+			Engine.RegisterPrefab("ButtonCaption/Caption", () =>
+			{
+				var go = Build.Obj("Caption", null, typeof(UnityEngine.UI.Image), typeof(MyButton));
+				go.GetComponent<MyButton>().navigation = new UnityEngine.UI.Navigation { mode = UnityEngine.UI.Navigation.Mode.None };
+				Build.Text("Text", go.transform);
+				return go;
+			});
 			Engine.RegisterPrefab("Prefabs/ConsoleSaveManager", () => Build.Obj("ConsoleSaveManager", null, typeof(ConsoleSaveManager)));
 		}
 

@@ -16,12 +16,6 @@ namespace Player
 			Engine.RegisterScene("MainTitle", MainTitle);
 			Engine.RegisterScene("NovelScene", Novel);
 			Engine.RegisterPrefab("Prefabs/ruby_text", () => Build.Obj("ruby_text", null, typeof(TextMeshProUGUI), typeof(TextUpdater)));
-			Engine.RegisterPrefab("ButtonCaption/Caption", () =>
-			{
-				var go = Build.Obj("Caption", null, typeof(Image), typeof(MyButton));
-				Build.Text("Text", go.transform);
-				return go;
-			});
 		}
 
 		/// <summary>The main story's title: its buttons, the button caption bar and the ending list rows.</summary>

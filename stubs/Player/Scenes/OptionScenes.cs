@@ -21,13 +21,6 @@ namespace Player
 				Build.CommonDialog();
 			});
 			Engine.RegisterPrefab("OptionMenuRoot", OptionMenu);
-			Engine.RegisterPrefab("ButtonCaption/Caption", () =>
-			{
-				var go = Build.Obj("Caption", null, typeof(Image), typeof(MyButton));
-				go.GetComponent<MyButton>().navigation = new Navigation { mode = Navigation.Mode.None };
-				Build.Text("Text", go.transform);
-				return go;
-			});
 		}
 
 		/// <summary>The options menu: tabs "MainTab", a group of items per tab, the footer, the
