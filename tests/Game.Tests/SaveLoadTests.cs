@@ -53,6 +53,8 @@ public class SaveLoadTests
         Assert.Equal("NovelScene", Engine.ActiveScene);
         Assert.Contains("text Text: Two steps, count 2.", player.Screen());
         Assert.Contains("bgm: M-1", player.Screen());
+        Assert.Contains("image ScriptImage_-1: room_day", player.Screen());
+        Assert.Contains("image CharaBody_mia: mia_a01", player.Screen());
     }
 
     [Fact]

@@ -33,7 +33,13 @@ namespace Player
 				go.AddComponent<MessWinDataManager>().csv_files = new[] { Build.Table("data/mess_win_data"), Build.Table("data/yoffset_data") };
 				return go;
 			});
-			Engine.RegisterPrefab("Prefabs/UserDataManager", () => Build.Obj("UserDataManager", null, typeof(UserData), typeof(MaterialManager)));
+			Engine.RegisterPrefab("Prefabs/UserDataManager", () =>
+			{
+				var go = Build.Obj("UserDataManager", null, typeof(UserData), typeof(MaterialManager));
+				foreach (var name in new[] { "SpriteGamma", "SpriteGammaGrayScale" })
+					go.GetComponent<MaterialManager>().material_list.Add(new Material(Shader.Find(name)) { name = name });
+				return go;
+			});
 			Engine.RegisterPrefab("Prefabs/FadeManager", () =>
 			{
 				var go = Build.Obj("FadeManager", null, typeof(FadeManager));
