@@ -6,7 +6,7 @@ namespace MyApplication
 {
     public static class VOICELabel
     {
-        private readonly static Dictionary<Label.VOICE, string> filenameArray = new Dictionary<Label.VOICE, string>();
+        private readonly static Dictionary<Label.VOICE, string> filenameArray = new Dictionary<Label.VOICE, string>() { { Label.VOICE.A001_0001, "A001_0001" } };
         private static void CollisionCheck()
         {
         }

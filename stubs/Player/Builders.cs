@@ -9,6 +9,7 @@ namespace Player
 			BootScenes.Register();
 			ExtraScenes.Register();
 			NovelScenes.Register();
+			PlaybackScenes.Register();
 		}
 	}
 }

@@ -203,10 +203,11 @@ namespace MyApplication.Label
     }
 
     /// <summary>
-    /// Holds only the INVALID sentinel, so no voice key can be named through it yet.
+    /// Voice keys; VOICELabel maps each to its file name. INVALID is -1.
     /// </summary>
     public enum VOICE
     {
         INVALID = -1,
+        A001_0001,
     }
 }

@@ -63,7 +63,7 @@ namespace Player
 			Build.Obj("Page00Canvas", null, typeof(CanvasScaler));
 			Build.Obj("Page01Canvas", null, typeof(CanvasScaler));
 			var auto = Build.Obj("AutoPlayUI");
-			foreach (var name in new[] { "Fast", "Rotary", "Auto" }) Build.Panel(name, auto.transform);
+			foreach (var name in new[] { "Fast", "Rotary", "Auto" }) Build.Panel(name, auto.transform).AddComponent<Image>().sprite = Build.Sprite(name);
 			auto.AddComponent<AutoPlayUI>();
 
 			var layer = Build.Panel("MessageLayerCanvas", null);
@@ -84,8 +84,8 @@ namespace Player
 			var playback = Build.Panel("UI_Playback_Root", null);
 			playback.AddComponent<uTweenValue>();
 			foreach (var name in new[] { "ButtonBackSkip", "ButtonAutoPlay", "ButtonSkip", "ButtonQuickSave", "ButtonQuickLoad", "ButtonVoice" })
-				Build.Button<MyButton>(name, playback.transform);
-			Build.Button<MyButtonLongPress>("ButtonFast", playback.transform);
+				((Image)Build.Button<MyButton>(name, playback.transform).targetGraphic).sprite = Build.Sprite(name);
+			((Image)Build.Button<MyButtonLongPress>("ButtonFast", playback.transform).targetGraphic).sprite = Build.Sprite("ButtonFast");
 			playback.AddComponent<UI_Playback>();
 			Build.EventSystem();
 
@@ -103,7 +103,9 @@ namespace Player
 
 			var log = Build.Panel("BackLog", null);
 			var mask = Build.Obj("mask", log.transform);
-			Build.Text("LogText", mask.transform).gameObject.AddComponent<HyphenationJpnTMPro>();
+			var logText = Build.Text("LogText", mask.transform);
+			logText.rectTransform.sizeDelta = new Vector2(1600, 720);
+			logText.gameObject.AddComponent<HyphenationJpnTMPro>();
 			Build.Image("VoicePlayBackObj", mask.transform);
 			Build.Image("UpArrow", log.transform);
 			Build.Image("DownArrow", log.transform);

@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using MyApplication;
+using Player;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// The novel scene's reading aids through the Player: backlog with voice replay and voice save,
+// auto mode, skip and chapter skip, hiding the window, the playback bar.
+[Collection("Player")]
+public class PlaybackTests
+{
+	const string Log = "text LogText: － Ann － / Good morning. /  / － Ben － / Hello there. / The rain stopped.";
+
+	static string NewHome() { return Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid()); }
+
+	/// <summary>Boots to the title menu, then starts the test scenario as the title menus do.</summary>
+	static GamePlayer Open(string home)
+	{
+		Environment.SetEnvironmentVariable("HOME", home);
+		var player = new GamePlayer();
+		player.Start("SplashScene");
+		for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
+		player.Wait(1);
+		SingletonMonoBehaviour<TransitionManager>.Instance.RequestNovelScene("playtest");
+		player.Wait(4);
+		Assert.Contains("text Text: Good morning.", player.Screen());
+		return player;
+	}
+
+	static bool Shows(GamePlayer player, string line) { return player.Screen().Contains(line); }
+
+	[Fact]
+	public void BacklogReplaysAndSavesAVoiceThatOutlastsARestart()
+	{
+		string home = NewHome();
+		var player = Open(home);
+		player.Step("Submit"); player.Step("Submit");
+		player.Step("Triangle");
+		Assert.Contains(Log, player.Screen());
+		Assert.Contains("text Text: Voice Save", player.Screen());
+		player.Step("Submit");
+		Assert.Contains("voice: A001_0001", player.Screen());
+		player.Step("Square"); player.Wait(1);
+		Assert.Contains("text Text_num: 01", player.Screen());
+		Assert.Equal(6, player.Screen().Count(l => l == "text Text_: NO DATA"));
+		player.Step("Square");
+		Assert.Contains("text Text_: Good morning.", player.Screen());
+		Assert.Contains("text Text_speaker: － Ann －", player.Screen());
+		player.Step("Cancel"); player.Wait(1);
+		Assert.DoesNotContain("text Text_num: 01", player.Screen());
+		player.Step("Cancel");
+		Assert.DoesNotContain(Log, player.Screen());
+		Assert.Contains("text Text: The rain stopped.", player.Screen());
+
+		player = Open(home);
+		player.Step("Triangle");
+		player.Step("Square"); player.Wait(1);
+		Assert.Contains("text Text_: Good morning.", player.Screen());
+		Assert.Equal(5, player.Screen().Count(l => l == "text Text_: NO DATA"));
+	}
+
+	[Fact]
+	public void PauseMenuOpensTheBacklog()
+	{
+		var player = Open(NewHome());
+		player.Step("Square");
+		for (int i = 0; i < 4 && !Shows(player, "selected: Item3"); i++) player.Step("Down");
+		player.Step("Submit");
+		Assert.Contains("text LogText: － Ann － / Good morning.", player.Screen());
+	}
+
+	[Fact]
+	public void AutoModeTurnsThePagesAndShowsItsSign()
+	{
+		var player = Open(NewHome());
+		player.Wait(3);
+		Assert.Contains("text Text: Good morning.", player.Screen());
+		player.Step("L1");
+		Assert.Contains("image Auto: Auto", player.Screen());
+		Assert.Contains("text Text: Hello there.", player.Screen());
+		player.Wait(3.5f);
+		Assert.Contains("text Text: The rain stopped.", player.Screen());
+		player.Step("L1");
+		Assert.DoesNotContain("image Auto: Auto", player.Screen());
+		player.Wait(4);
+		Assert.Contains("text Text: The rain stopped.", player.Screen());
+		player.Step("Up");
+		player.Step("click ButtonAutoPlay");
+		Assert.Contains("image Auto: Auto", player.Screen());
+	}
+
+	[Fact]
+	public void SkipPassesOnlyReadTextAndReadMarksHoldAfterARestart()
+	{
+		string home = NewHome();
+		var player = Open(home);
+		player.Step("R1");
+		Assert.Contains("image Fast: Fast", player.Screen());
+		Assert.Contains("text Text: Good morning.", player.Screen());
+		player.Step("R1"); player.Step("Submit"); player.Step("Submit");
+		player.Step("Square");
+		for (int i = 0; i < 6 && !Shows(player, "selected: Item4"); i++) player.Step("Down");
+		player.Step("Submit"); player.Wait(2);
+		Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+
+		player = Open(home);
+		player.Step("R1"); player.Wait(2);
+		Assert.Contains("text Text: The rain stopped.", player.Screen());
+		Assert.Contains("image Fast: Fast", player.Screen());
+	}
+
+	[Fact]
+	public void HoldingFastSkipsAllWithTheOptionAndSkipGoesToTheNextChapter()
+	{
+		var player = Open(NewHome());
+		player.Step("Up");
+		player.Step("click ButtonSkip"); player.Wait(2);
+		Assert.Contains("text Text: A new chapter.", player.Screen());
+
+		SingletonMonoBehaviour<UserData>.Instance.SetFlag(UserData.Flags.SKIP_DISPITE_READ_OR_NOT, true);
+		var fast = GameObject.Find("ButtonFast").GetComponent<MyButtonLongPress>();
+		var press = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+		fast.OnPointerDown(press);
+		player.Wait(0.5f);
+		Assert.Contains("text Text: The end.", player.Screen());
+		fast.OnPointerUp(press);
+	}
+
+	[Fact]
+	public void CancelHidesTheWindowAndTheNextPressShowsIt()
+	{
+		var player = Open(NewHome());
+		player.Step("Cancel");
+		Assert.DoesNotContain("text Text: Good morning.", player.Screen());
+		player.Step("Submit");
+		Assert.Contains("text Text: Good morning.", player.Screen());
+		Assert.Contains("text Text: Ann", player.Screen());
+	}
+
+	[Fact]
+	public void PlaybackBarOpensWithUpOrThePointerAtTheTop()
+	{
+		var player = Open(NewHome());
+		player.Step("Up");
+		Assert.Contains("image ButtonSkip: ButtonSkip", player.Screen());
+		player.Step("Down");
+		Assert.DoesNotContain("image ButtonSkip: ButtonSkip", player.Screen());
+		Input.mousePosition = new Vector3(100, Screen.height - 10, 0);
+		player.Wait(1);
+		Assert.Contains("image ButtonAutoPlay: ButtonAutoPlay", player.Screen());
+		Input.mousePosition = new Vector3(100, 100, 0);
+		player.Wait(1);
+		Assert.DoesNotContain("image ButtonAutoPlay: ButtonAutoPlay", player.Screen());
+		Input.mousePosition = new Vector3(-1, -1, 0);
+	}
+}
