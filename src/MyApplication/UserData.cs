@@ -265,12 +265,14 @@ namespace MyApplication
 
         public void AddReadTextTag( string tag )
         {
-            read_messages.Add( tag.GetHashCode() );
+            read_messages.Add( TagId( tag ) );
         }
+
+        static int TagId( string tag ) { int h = 0; foreach( char c in tag ) h = h * 31 + c; return h; }
 
         public bool IsAlreadyRead( string tag )
         {
-            int id = tag.GetHashCode();
+            int id = TagId( tag );
             return read_messages.Contains( id );
         }
 
