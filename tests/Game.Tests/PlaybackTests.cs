@@ -156,4 +156,19 @@ public class PlaybackTests
 		Assert.DoesNotContain("image ButtonAutoPlay: ButtonAutoPlay", player.Screen());
 		Input.mousePosition = new Vector3(-1, -1, 0);
 	}
+	[Fact]
+	public void SkipStopsAtAChoiceWhenTheOptionSaysSo()
+	{
+		foreach (bool stop in new[] { false, true })
+		{
+			var player = Open(NewHome());
+			SingletonMonoBehaviour<UserData>.Instance.SetFlag(UserData.Flags.SKIP_DISPITE_READ_OR_NOT, true);
+			SingletonMonoBehaviour<UserData>.Instance.SetFlag(UserData.Flags.END_SKIP_ON_SELECTION, stop);
+			player.Step("R1"); player.Wait(2);
+			Assert.Contains("text Text: Go left.", player.Screen());
+			Assert.Equal(!stop, Shows(player, "image Fast: Fast"));
+			player.Step("Down"); player.Step("Submit"); player.Wait(1);
+			Assert.Equal(stop, Shows(player, "text Text: After the choice."));
+		}
+	}
 }

@@ -3977,7 +3977,7 @@ public class EventScriptParser : MonoBehaviour
 				var raw_command_name = GetCommandName(command);
 				// Tag names are matched title-cased with the current culture, so "jump", "JUMP"
 				// and "Jump" all map to "Jump"; the tag constants must be in this form.
-				var command_name = text_info.ToTitleCase(raw_command_name);
+				var command_name = raw_command_name.Length == 0 ? raw_command_name : text_info.ToUpper(raw_command_name[0]) + text_info.ToLower(raw_command_name.Substring(1));
 				
 				if(command_name == "Macro")
 				{
