@@ -17,16 +17,15 @@ public class PlaybackTests
 	static string NewHome() { return Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid()); }
 
 	/// <summary>Boots to the title menu, then starts the test scenario as the title menus do.</summary>
-	static GamePlayer Open(string home)
+	static GamePlayer Open(string home, string tag = "")
 	{
 		Environment.SetEnvironmentVariable("HOME", home);
 		var player = new GamePlayer();
 		player.Start("SplashScene");
 		for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
 		player.Wait(1);
-		SingletonMonoBehaviour<TransitionManager>.Instance.RequestNovelScene("playtest");
+		SingletonMonoBehaviour<TransitionManager>.Instance.RequestNovelScene("playtest", -1, tag);
 		player.Wait(4);
-		Assert.Contains("text Text: Good morning.", player.Screen());
 		return player;
 	}
 
@@ -60,6 +59,20 @@ public class PlaybackTests
 		player.Step("Square"); player.Wait(1);
 		Assert.Contains("text Text_: Good morning.", player.Screen());
 		Assert.Equal(5, player.Screen().Count(l => l == "text Text_: NO DATA"));
+	}
+
+	[Fact]
+	public void BacklogScrollsWithUpAndDown()
+	{
+		var player = Open(NewHome(), "*p5|");
+		player.Step("Submit"); player.Step("Triangle");
+		string log = player.Screen().Single(l => l.StartsWith("text LogText:"));
+		Assert.EndsWith(" / Line 14.", log);
+		Assert.DoesNotContain("After the choice.", log);
+		player.Step("Up");
+		Assert.StartsWith("text LogText: After the choice. / ", player.Screen().Single(l => l.StartsWith("text LogText:")));
+		player.Step("Down");
+		Assert.Contains(log, player.Screen());
 	}
 
 	[Fact]
