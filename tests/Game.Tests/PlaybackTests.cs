@@ -59,6 +59,7 @@ public class PlaybackTests
 		player.Step("Square"); player.Wait(1);
 		Assert.Contains("text Text_: Good morning.", player.Screen());
 		Assert.Equal(5, player.Screen().Count(l => l == "text Text_: NO DATA"));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -73,6 +74,7 @@ public class PlaybackTests
 		Assert.StartsWith("text LogText: After the choice. / ", player.Screen().Single(l => l.StartsWith("text LogText:")));
 		player.Step("Down");
 		Assert.Contains(log, player.Screen());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -83,6 +85,7 @@ public class PlaybackTests
 		for (int i = 0; i < 4 && !Shows(player, "selected: Item3"); i++) player.Step("Down");
 		player.Step("Submit");
 		Assert.Contains("text LogText: － Ann － / Good morning.", player.Screen());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -103,6 +106,7 @@ public class PlaybackTests
 		player.Step("Up");
 		player.Step("click ButtonAutoPlay");
 		Assert.Contains("image Auto: Auto", player.Screen());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -123,6 +127,7 @@ public class PlaybackTests
 		player.Step("R1"); player.Wait(2);
 		Assert.Contains("text Text: The rain stopped.", player.Screen());
 		Assert.Contains("image Fast: Fast", player.Screen());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -140,6 +145,7 @@ public class PlaybackTests
 		player.Wait(0.5f);
 		Assert.Contains("text Text: The end.", player.Screen());
 		fast.OnPointerUp(press);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -151,6 +157,7 @@ public class PlaybackTests
 		player.Step("Submit");
 		Assert.Contains("text Text: Good morning.", player.Screen());
 		Assert.Contains("text Text: Ann", player.Screen());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -168,6 +175,7 @@ public class PlaybackTests
 		player.Wait(1);
 		Assert.DoesNotContain("image ButtonAutoPlay: ButtonAutoPlay", player.Screen());
 		Input.mousePosition = new Vector3(-1, -1, 0);
+		Assert.Empty(Engine.Errors);
 	}
 	[Fact]
 	public void SkipStopsAtAChoiceWhenTheOptionSaysSo()
@@ -183,5 +191,6 @@ public class PlaybackTests
 			player.Step("Down"); player.Step("Submit"); player.Wait(1);
 			Assert.Equal(stop, Shows(player, "text Text: After the choice."));
 		}
+		Assert.Empty(Engine.Errors);
 	}
 }
