@@ -1177,8 +1177,7 @@ namespace MyApplication
                     }
                     else if (pause_menu.LastSelected == backlog_index)
                     {   // バックログを開く.
-                        // The backlog opened from the pause menu only closes on B or cancel. It
-                        // does not check is_controllable, unlike Enter_Backlog.
+                        // The backlog opened from the pause menu only closes on B or cancel.
                         Time.timeScale = 0;
                         pause_menu.Deactivate( false );
                         yield return new WaitForSecondsRealtime(0.2f);
@@ -1198,7 +1197,7 @@ namespace MyApplication
                         while (true)
                         {
                             bool log_canceled = false;
-                            if (Input.GetKeyDown(KeyCode.B) || MyInput.GetButtonDown(MyInput.Label.Cancel))
+                            if ((Input.GetKeyDown(KeyCode.B) || MyInput.GetButtonDown(MyInput.Label.Cancel)) && backlog_menu.is_controllable())
                             {
                                 log_canceled = true;
                             }

@@ -78,13 +78,19 @@ public class PlaybackTests
 	}
 
 	[Fact]
-	public void PauseMenuOpensTheBacklog()
+	public void PauseMenuOpensTheBacklogWhichStaysUnderTheVoiceMenu()
 	{
 		var player = Open(NewHome());
 		player.Step("Square");
 		for (int i = 0; i < 4 && !Shows(player, "selected: Item3"); i++) player.Step("Down");
 		player.Step("Submit");
 		Assert.Contains("text LogText: － Ann － / Good morning.", player.Screen());
+		player.Step("Square"); player.Wait(1);
+		player.Step("Cancel"); player.Wait(2);
+		Assert.Contains("text LogText: － Ann － / Good morning.", player.Screen());
+		player.Step("Cancel");
+		Assert.DoesNotContain("text LogText: － Ann － / Good morning.", player.Screen());
+		Assert.Contains("selected: Item3", player.Screen());
 		Assert.Empty(Engine.Errors);
 	}
 
