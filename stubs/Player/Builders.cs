@@ -11,6 +11,7 @@ namespace Player
 			OptionScenes.Register();
 			NovelScenes.Register();
 			SaveScenes.Register();
+			PlaybackScenes.Register();
 		}
 	}
 }
