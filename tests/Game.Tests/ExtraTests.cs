@@ -5,8 +5,8 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// The extras reached from the title menu, played in the Player: chapter select, art gallery and
-// concert hall.
+// The extras reached from the title menu, played in the Player: chapter select, art gallery,
+// concert hall, the main title's ending list and prologue, and the bonus script.
 [Collection("Player")]
 public class ExtraTests
 {
@@ -148,6 +148,66 @@ public class ExtraTests
         player.Step("Cancel");
         player.Wait(1);
         Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static void WaitForNovel(GamePlayer player, string text)
+    {
+        for (int i = 0; i < 600 && !player.Screen().Contains(text); i++) player.Frames(1);
+    }
+
+    [Fact]
+    public void MainTitleListsReachedEndingsAndOpensThePrologue()
+    {
+        var player = Boot("sf.badend2", "sf.fataend");
+        player.Step("click MainTitle");
+        player.Wait(1);
+        Assert.Contains("image MainBGImage: maintitle_bg_cleared", player.Screen());
+        Assert.Contains("text Text: ？？？？", player.Screen());
+        player.Wait(3);
+        Assert.Contains("text Text: プロローグ", player.Screen());
+
+        player.Step("click EndingList");
+        Assert.Contains("text EndingText1: 1. ????", player.Screen());
+        Assert.Contains("text EndingText2: 2. バッドエンド2", player.Screen());
+        Assert.Contains("text EndingText8: 8. トゥルーエンド", player.Screen());
+        player.Step("Cancel");
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("text EndingText"));
+
+        player.Step("click Prologue");
+        WaitForNovel(player, "text Text: Before it all began.");
+        Assert.Equal("NovelScene", Engine.ActiveScene);
+        Assert.Contains("text Text: Before it all began.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void PrologueStaysLockedBeforeTheClear()
+    {
+        var player = Boot();
+        player.Step("click MainTitle");
+        player.Wait(3);
+        player.Step("click Prologue");
+        player.Wait(2);
+        Assert.Equal("MainTitle", Engine.ActiveScene);
+        Assert.Contains("text Text: ？？？？", player.Screen());
+    }
+
+    [Fact]
+    public void OmakeStartsTheBonusScriptOnceUnlocked()
+    {
+        var player = Boot();
+        player.Step("click Omake");
+        player.Wait(2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+
+        player = Boot("sf.fataend");
+        player.Step("click Omake");
+        WaitForNovel(player, "text Text: A bonus page.");
+        Assert.Contains("text Text: A bonus page.", player.Screen());
+        player.Wait(2);
+        player.Step("Submit");
+        Assert.Contains("text Text: Thanks for playing.", player.Screen());
         Assert.Empty(Engine.Errors);
     }
 }

@@ -18,11 +18,12 @@ namespace Player
 			Engine.RegisterPrefab("Prefabs/ruby_text", () => Build.Obj("ruby_text", null, typeof(TextMeshProUGUI), typeof(TextUpdater)));
 		}
 
-		/// <summary>The main story's title: its buttons, the button caption bar and the ending list rows.</summary>
+		/// <summary>The main story's title: its background, buttons, the button caption bar and the ending list rows.</summary>
 		static void MainTitle()
 		{
 			Build.Obj("GlobalObjectCreator", null, typeof(GlobalObjectCreator));
 			Build.EventSystem();
+			Build.Image("MainBGImage", null, "maintitle_bg").gameObject.AddComponent<SpriteHolder>().sprite_list = new[] { Build.Sprite("maintitle_bg_cleared") };
 			var root = Build.Obj("MainTitleRoot");
 			Caption(Build.Button<MyButton>("Main", root.transform), MyApplication.Label.SystemMessage.FATA_TITLE_START);
 			Caption(Build.Button<MyButton>("Prologue", root.transform), MyApplication.Label.SystemMessage.FATA_TITLE_PROLOGUE);
