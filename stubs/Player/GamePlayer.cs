@@ -40,7 +40,7 @@ namespace Player
 		public void Wait(float seconds) { Frames(Mathf.RoundToInt(seconds / Engine.FrameStep)); }
 
 		/// <summary>One step: a button name presses it for one frame, "click NAME" clicks the active
-		/// object of that name, "wait S" runs S seconds;
+		/// object of that name (the left mouse button is down for the next frame), "wait S" runs S seconds;
 		/// after a press or click one second of frames runs.</summary>
 		public void Step(string line)
 		{
@@ -53,6 +53,7 @@ namespace Player
 				case "click":
 					var go = GameObject.Find(parts[1].Trim());
 					if (go == null || !EventSystem.Click(go)) Console.WriteLine("(nothing to click named " + parts[1].Trim() + ")");
+					Press("Mouse0");
 					Wait(1);
 					return;
 			}

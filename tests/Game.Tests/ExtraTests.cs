@@ -173,6 +173,10 @@ public class ExtraTests
         Assert.Contains("text EndingText8: 8. トゥルーエンド", player.Screen());
         player.Step("Cancel");
         Assert.DoesNotContain(player.Screen(), l => l.StartsWith("text EndingText"));
+        player.Step("click EndingList");
+        Assert.Contains("text EndingText2: 2. バッドエンド2", player.Screen());
+        player.Step("click EndingListUI");
+        Assert.DoesNotContain(player.Screen(), l => l.StartsWith("text EndingText"));
 
         player.Step("click Prologue");
         WaitForNovel(player, "text Text: Before it all began.");
