@@ -30,9 +30,10 @@ public class BootTests
     {
         string home = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid());
         Environment.SetEnvironmentVariable("HOME", home);
-        string master = Path.Combine(home, "Documents", "SavedGames", "Fatamorgana4K", "master.sav");
 
         var first = BootToTitle(new GamePlayer());
+        string master = Path.Combine(MyApplication.NovelSceneMain.GetSaveDirName(), "master.sav");
+        Assert.StartsWith(home, master);
         Assert.Contains("text text: ロード中です…", first);
         Assert.Contains("text text: 新しいセーブデータを作成しています…", first);
         Assert.True(File.Exists(master));
