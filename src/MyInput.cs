@@ -35,19 +35,21 @@ public static class MyInput
 
     static int swap_frame_ = -1;
     static bool swap_;
+    static bool swap_seen_;
 
     /// <summary>
-    /// The swap flag is read once a frame, so a press that changes it reads the same for every
-    /// reader of that frame.
+    /// A frame uses the swap flag as it was last seen in an earlier frame, so a press that
+    /// changes it reads the same for every reader of that frame, whichever reads first.
     /// </summary>
     static string ButtonName(Label label)
     {
         if (swap_frame_ != Time.frameCount)
         {
-            MyApplication.UserData user_data = MyApplication.UserData.Instance;
-            swap_ = user_data && user_data.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN);
+            swap_ = swap_seen_;
             swap_frame_ = Time.frameCount;
         }
+        MyApplication.UserData user_data = MyApplication.UserData.Instance;
+        swap_seen_ = user_data && user_data.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN);
         if (swap_)
         {
             if (label == Label.Submit) return "Cancel";

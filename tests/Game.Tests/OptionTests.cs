@@ -87,12 +87,15 @@ public class OptionTests
     public void DecideOnTheButtonLayoutSwapsItAndStays()
     {
         Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "option-" + Guid.NewGuid()));
-        var player = OpenOptions();
-        Steps(player, "L1", "L1", "Down", "Down", "Down", "Down", "Submit");
+        var player = new GamePlayer();
+        player.Start("SplashScene");
+        player.Wait(3);
+        NewGame(player);
+        Steps(player, "Submit", "Square", "Down", "Down", "Down", "Submit", "wait 1", "L1", "L1", "Down", "Down", "Down", "Down", "Submit");
         Assert.Contains("text Text: 欧米式", player.Screen());
         Assert.Contains("image Caption(Clone): Button_O", player.Screen());
         player.Step("Cancel");
         Assert.Contains("text Text: 日本式", player.Screen());
-        Assert.Equal("OptionMenuScene", Engine.ActiveScene);
+        Assert.NotNull(GameObject.Find("OptionMenuRoot(Clone)"));
     }
 }

@@ -1,6 +1,5 @@
-// Stand-ins for the options screen: the scene "OptionMenuScene", the prefab "OptionMenuRoot" that
-// the novel scene puts over the game (both the same objects), and the prefab of a button caption.
-// The menu comes before the EventSystem: it reads a press before the EventSystem acts on it.
+// Stand-ins for the options screen: the scene "OptionMenuScene" and the prefab "OptionMenuRoot" that
+// the novel scene puts over the game (both the same objects).
 using MyApplication;
 using MyApplication.Label;
 using TMPro;
