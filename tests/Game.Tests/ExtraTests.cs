@@ -4,20 +4,13 @@ using MyApplication;
 using Player;
 using UnityEngine;
 using Xunit;
+using static PlayerRun;
 
 // The extras reached from the title menu, played in the Player: chapter select, art gallery,
 // concert hall, the main title's ending list and prologue, and the bonus script.
 [Collection("Player")]
 public class ExtraTests
 {
-    static GamePlayer ToTitle(GamePlayer player)
-    {
-        player.Start("SplashScene");
-        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
-        player.Wait(1);
-        return player;
-    }
-
     /// <summary>Boots with a fresh save, sets the flags as the game does, saves and restarts.</summary>
     static GamePlayer Boot(params string[] flags)
     {

@@ -5,6 +5,7 @@ using MyApplication;
 using Player;
 using UnityEngine;
 using Xunit;
+using static PlayerRun;
 
 // A scenario's pictures and sound played in the Player: background layers and transitions,
 // characters, the face in the window, music, sounds, voices, quake, petals, a movie, loadscene.
@@ -16,10 +17,7 @@ public class MediaTests
     static GamePlayer StartScenario(string name, string home, params UserData.Flags[] flags)
     {
         Environment.SetEnvironmentVariable("HOME", home);
-        var player = new GamePlayer();
-        player.Start("SplashScene");
-        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
-        player.Wait(1);
+        var player = ToTitle(new GamePlayer());
         foreach (var flag in flags) UserData.Instance.SetFlag(flag, true);
         TransitionManager.Instance.RequestNovelScene(name);
         for (int i = 0; i < 600 && Engine.ActiveScene != "NovelScene"; i++) player.Frames(1);

@@ -4,6 +4,7 @@ using MyApplication;
 using Player;
 using UnityEngine;
 using Xunit;
+using static PlayerRun;
 
 // The options screen from the title and over the game, played with the pad: values set there hold
 // after a restart and the novel scene types, waits and draws its window by them.
@@ -12,10 +13,7 @@ public class OptionTests
 {
     static GamePlayer OpenOptions()
     {
-        var player = new GamePlayer();
-        player.Start("SplashScene");
-        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
-        player.Wait(1);
+        var player = ToTitle(new GamePlayer());
         player.Step("click Config");
         player.Wait(2);
         Assert.Equal("OptionMenuScene", Engine.ActiveScene);
@@ -28,7 +26,6 @@ public class OptionTests
         Assert.Contains("text Text: The kettle began to hum.", player.Screen());
     }
 
-    static void Steps(GamePlayer player, params string[] steps) { foreach (var s in steps) player.Step(s); }
 
     [Fact]
     public void VolumeAndTextSpeedHoldAfterRestart()

@@ -6,6 +6,7 @@ using Player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static PlayerRun;
 
 // The novel scene's reading aids through the Player: backlog with voice replay and voice save,
 // auto mode, skip and chapter skip, hiding the window, the playback bar.
@@ -20,10 +21,7 @@ public class PlaybackTests
 	static GamePlayer Open(string home, string tag = "")
 	{
 		Environment.SetEnvironmentVariable("HOME", home);
-		var player = new GamePlayer();
-		player.Start("SplashScene");
-		for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
-		player.Wait(1);
+		var player = ToTitle(new GamePlayer());
 		SingletonMonoBehaviour<TransitionManager>.Instance.RequestNovelScene("playtest", -1, tag);
 		player.Wait(4);
 		return player;

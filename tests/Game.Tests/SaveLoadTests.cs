@@ -5,20 +5,13 @@ using MyApplication.Event;
 using Player;
 using UnityEngine;
 using Xunit;
+using static PlayerRun;
 
 // Save and load in the novel scene, played in the Player: slots, load from the title, quick save
 // and load, auto save, step back, back to the title.
 [Collection("Player")]
 public class SaveLoadTests
 {
-    static GamePlayer ToTitle(GamePlayer player)
-    {
-        player.Start("SplashScene");
-        for (int i = 0; i < 600 && Engine.ActiveScene != "TitleMenuScene"; i++) player.Frames(1);
-        player.Wait(1);
-        return player;
-    }
-
     /// <summary>A fresh game at the title, then the test scenario started as the title starts one.</summary>
     static GamePlayer StartScenario(string home, bool autosave = false)
     {
@@ -34,7 +27,6 @@ public class SaveLoadTests
 
     static string NewHome() { return Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid()); }
 
-    static void Steps(GamePlayer player, params string[] steps) { foreach (var s in steps) player.Step(s); }
 
     [Fact]
     public void SaveToASlotThenLoadItFromTheTitleAfterARestart()
