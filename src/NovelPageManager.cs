@@ -256,6 +256,8 @@ public class NovelPageManager : MonoBehaviour
             Image dest_image = backPage.transform.GetChild(i).gameObject.GetComponent<Image>();
             Object.Destroy(backPage.transform.GetChild(i).gameObject);
         }
+        // The old copies leave the page now, so a lookup by name in this frame finds the new ones.
+        backPage.transform.DetachChildren();
 
         for (int i = 0; i < forePage.transform.childCount; ++i)
         {

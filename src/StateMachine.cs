@@ -7,6 +7,8 @@ using UnityEngine;
 /// A state machine driven by its owner's Update. SetNextState only records the request; the
 /// switch happens in the next Update: the old state's exit runs, the new state becomes current,
 /// then its enter coroutine starts on the owner. Update may be called again from inside an enter.
+/// GetCurrentState reports a requested state from the request on, so a caller that waits on the
+/// state right after its request does not see the old one.
 /// </summary>
 public class StateMachine<T>
 {
@@ -56,7 +58,7 @@ public class StateMachine<T>
 
     public T GetCurrentState()
     {
-        return current_state_;
+        return has_next_state_ ? next_state_ : current_state_;
     }
 
     public void Update()

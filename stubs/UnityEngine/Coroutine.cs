@@ -1,5 +1,6 @@
 // Stand-in for Unity's coroutines and yield instructions. A coroutine runs to its first yield
-// when started, then resumes after Update (or at the end of the frame for WaitForEndOfFrame).
+// when started, then resumes after Update (or at the end of the frame for WaitForEndOfFrame). A
+// parent resumes in the frame its nested routine ends, but not before the next frame.
 using System;
 using System.Collections;
 
@@ -88,8 +89,9 @@ namespace UnityEngine
 				if (waiting is WaitForSecondsRealtime) resume_time = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)waiting).seconds;
 				if (waiting is IEnumerator)
 				{
+					// A nested routine that ends at once still costs its parent the rest of the frame.
 					child = Engine.StartNested(this, (IEnumerator)waiting);
-					if (child.done) { child = null; continue; }
+					if (child.done) { child = null; waiting = null; }
 				}
 				return;
 			}

@@ -46,6 +46,8 @@ namespace UnityEngine
 			Engine.OnActiveChanged(m_go, was);
 		}
 
+		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null); }
+
 		public int GetSiblingIndex() { return m_parent == null ? Engine.RootIndex(m_go) : m_parent.m_children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{

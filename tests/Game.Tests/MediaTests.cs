@@ -50,7 +50,7 @@ public class MediaTests
         Assert.Contains("image CharaBody_ren: ren_a01", screen);
         Assert.Contains("image CharaBody_mia: mia_a02", screen);
 
-        screen = Next(player, 0.6f);
+        screen = Next(player, 1);
         Assert.Contains("image FaceImage01: mia_f01", screen);
         player.Wait(0.5f);
         Assert.Contains("bgm: m2", player.Screen());
@@ -60,6 +60,7 @@ public class MediaTests
         screen = Next(player, 0.6f);
         Assert.Contains("image ScriptImage_-1: room_night", screen);
         Assert.Contains("image ScriptImage_-1: room_day", screen);
+        Assert.DoesNotContain(screen, l => l.StartsWith("text Text: N"));
         player.Wait(1);
         screen = player.Screen();
         Assert.DoesNotContain("image ScriptImage_-1: room_day", screen);

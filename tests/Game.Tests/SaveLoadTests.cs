@@ -66,7 +66,7 @@ public class SaveLoadTests
     public void AutoSavesAtTheTitleAndAtAChoice()
     {
         var player = StartScenario(NewHome(), true);
-        Steps(player, "Submit", "Submit", "Submit", "Submit", "Square", "Down", "Down", "Submit");
+        Steps(player, "Submit", "wait 0.5", "Submit", "Submit", "Submit", "Square", "Down", "Down", "Submit");
         Assert.Contains("text PageText: オートセーブ", player.Screen());
         Assert.Equal(2, player.Screen().FindAll(l => l == "text Title: Test day").Count);
         Assert.Contains("text Message: Four steps.", player.Screen());
@@ -76,7 +76,7 @@ public class SaveLoadTests
     public void StepBackReturnsToThePreviousLabel()
     {
         var player = StartScenario(NewHome());
-        Steps(player, "Submit", "Submit", "Submit", "Up", "click ButtonBackSkip", "wait 3");
+        Steps(player, "Submit", "wait 0.5", "Submit", "Submit", "Up", "click ButtonBackSkip", "wait 3");
         Assert.Contains("text Text: Two steps, count 2.", player.Screen());
         Assert.DoesNotContain("text Text: Four steps.", player.Screen());
     }

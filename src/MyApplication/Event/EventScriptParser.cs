@@ -1071,7 +1071,7 @@ public class EventScriptParser : MonoBehaviour
 			{
 				NovelPageManager page_manager = GameObject.Find("NovelSceneRoot").GetComponent<NovelPageManager>();
 				page_manager.Backlay();
-				yield return null;
+				yield break;
 			}
 		}
 
