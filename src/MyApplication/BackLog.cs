@@ -426,7 +426,7 @@ namespace MyApplication
                     if(CountKeyWord(voice_text, '\n') > 2) {
                         voice_text = string.Empty;
                     }
-                    voice_text = System.Text.RegularExpressions.Regex.Replace(new_line, "<.*>", string.Empty) + "\n" + voice_text;
+                    voice_text = System.Text.RegularExpressions.Regex.Replace(new_line, "<.*?>", string.Empty) + "\n" + voice_text;
                 } else {
                     voice_text = string.Empty;
                     disp_text = "\n" + disp_text;                    

@@ -477,7 +477,7 @@ namespace MyApplication {
                     else {
                         source.audio_source.clip = audio_clip;
                         source.audio_source.loop = loop;
-                        source.audio_source.volume = master_volume.SE;
+                        source.audio_source.volume = volume * master_volume.SE;
                         source.audio_source.Play();
                         source.key = key;
                     }

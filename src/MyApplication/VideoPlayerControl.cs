@@ -223,7 +223,7 @@ namespace MyApplication
 		
 		public void StopMovie( float fade_duration=0.0f )
 		{
-			fade_duration_			= fade_duration;
+			fadeout_duration_		= fade_duration;
 			// The fade-out starts from the current alpha, so an unfinished fade-in fades out
 			// without a jump.
 			fadeout_start_alpha_	= movie_image.color.a;

@@ -54,6 +54,8 @@ public class ExtraTests
         for (int i = 0; i < 600 && start.script_name == ""; i++) player.Frames(1);
         Assert.Equal("scenario", start.script_name);
         Assert.Equal("*chapter2", start.jump_target);
+        player.Wait(4);
+        Assert.Contains("text Text: An aside.", player.Screen());
         Assert.Empty(Engine.Errors);
     }
 

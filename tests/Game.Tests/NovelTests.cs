@@ -30,7 +30,7 @@ public class NovelTests
         }
         Assert.Contains("text Text: The kettle began to hum. / Steam rose slowly.", seen);
         Assert.Contains("text ruby_text(Clone): small", seen);
-        Assert.Contains("text Text: Hello Sora / Hello friend", seen);
+        Assert.Contains("text Text: Hello Sora / Hello friend / Tally 7", seen);
         Assert.Contains("text Text: An aside.", seen);
         Assert.Contains("text Text: Back from the aside.", seen);
         Assert.Contains("text Text: Visits: 1, seen: 1.", seen);

@@ -278,9 +278,9 @@ namespace MyApplication.Event
                 // OnChangeDispPos is replaced by the one after RequestMove.
                 relpos.Vector = motion_pos + target;
 
-                OnChangeDispPos(movetime, alignaccel);
+                OnChangeDispPos(movetime / 1000f, alignaccel);
                 relpos.RequestMove(lastpos_offset.x + target.x, lastpos_offset.y + target.y, movetime / 1000f, alignaccel);
-                OnChangeDispPos(movetime, alignaccel);
+                OnChangeDispPos(movetime / 1000f, alignaccel);
             }
 
             motion_name = String.Empty;

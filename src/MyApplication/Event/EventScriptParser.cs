@@ -1161,11 +1161,13 @@ public class EventScriptParser : MonoBehaviour
 						if(param_val != string.Empty)
 						{
 							// "%name|default" uses the argument when given and deletes the
-							// "|default" part up to the next space or bracket; without the argument the
+							// "|default" part up to the next space or bracket, or the end of the
+							// line; without the argument the
 							// "%name|" prefix is removed so the default remains.
 							if(next_pos == end_pos + 1)
 							{
 								var delete_end_pos = edited_line.IndexOfAny(new char[]{' ', ']', '['}, next_pos);
+								if(delete_end_pos == -1) delete_end_pos = edited_line.Length;
 								edited_line = edited_line.Remove(next_pos, delete_end_pos - next_pos);
 							}
 							edited_line = edited_line.Replace("%"+param_key, param_val);
