@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace MyApplication
@@ -7,7 +8,8 @@ namespace MyApplication
     /// <summary>
     /// The choice menu of a scenario, shown by [choice_exec] through the SubMenuBase calls. A choice
     /// written over two lines gets a taller button, with the two-line background when one is set;
-    /// the next disp puts every button back.
+    /// the next disp puts every button back. Showing and closing leave none of its buttons selected,
+    /// so the keys pick a fresh item in this menu or the next one.
     /// Expects on this object TweenDispControl, uTweenAlpha and CanvasGroup (the fades), and as
     /// children one MyButton per possible choice, "Button0".."Button3" in hierarchy order, each with
     /// an Image and TextMeshProUGUI children "Text" and "Text2".
@@ -40,7 +42,20 @@ namespace MyApplication
                 if (button.GetComponent<Image>()) { button.GetComponent<Image>().sprite = pair.Value.sprite; }
             }
             two_line_buttons_.Clear();
+            DeselectOwnButton();
             base.disp(item_num);
+        }
+
+        public override void hide()
+        {
+            base.hide();
+            DeselectOwnButton();
+        }
+
+        void DeselectOwnButton()
+        {
+            GameObject selected = EventSystem.current.currentSelectedGameObject;
+            if (selected && selected.transform.IsChildOf(transform)) { EventSystem.current.SetSelectedGameObject(null); }
         }
 
         public void SetTextureForTwoLine(int button_index)

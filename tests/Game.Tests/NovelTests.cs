@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using MyApplication;
 using Player;
 using UnityEngine;
 using Xunit;
 
 // New game from the main story's title: the novel scene plays the first scenario's text, a
-// macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file.
+// macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file. Choices
+// and the pause menu with the keys alone.
 [Collection("Player")]
 public class NovelTests
 {
@@ -43,6 +45,24 @@ public class NovelTests
         Assert.DoesNotContain("text Text: Stay inside", player.Screen());
         player.Step("Submit");
         Assert.Contains("text Text: In the second file.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void KeysGoOnFromAThreeButtonChoiceToATwoButtonOneAndThePauseMenu()
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
+        var player = PlayerRun.ToTitle(new GamePlayer());
+        TransitionManager.Instance.RequestNovelScene("choicetest");
+        player.Wait(4);
+        PlayerRun.Steps(player, "Down", "Down", "Down", "Submit");
+        Assert.Contains("text Text: Two ways.", player.Screen());
+        player.Step("Down");
+        Assert.Contains("selected: Button0", player.Screen());
+        PlayerRun.Steps(player, "Down", "Submit");
+        Assert.Contains("text Text: The end.", player.Screen());
+        PlayerRun.Steps(player, "Square", "Down");
+        Assert.Contains("selected: Item0", player.Screen());
         Assert.Empty(Engine.Errors);
     }
 }

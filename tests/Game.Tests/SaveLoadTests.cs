@@ -100,4 +100,15 @@ public class SaveLoadTests
         Assert.Contains("text text: クイックセーブデータがありません。", player.Screen());
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact]
+    public void TheArrowsGoByPositionInTheQuickLoadDialog()
+    {
+        var player = StartScenario(NewHome());
+        Steps(player, "Submit", "Start", "wait 1", "Submit", "Select", "Right", "Submit", "wait 1", "Select", "Left");
+        Assert.Contains("selected: ButtonYes", player.Screen());
+        Steps(player, "Submit", "wait 3");
+        Assert.Contains("text Text: Two steps, count 2.", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
 }

@@ -80,7 +80,7 @@ namespace Player
 			Build.Obj("GlobalObjectCreator", null, typeof(GlobalObjectCreator));
 			Build.EventSystem();
 			var root = Build.Obj("TitleMenuRoot");
-			for (int i = 0; i < 8; i++) Build.Button<MyButton>("TitleItem" + i, root.transform);
+			for (int i = 0; i < 8; i++) Build.At(Build.Button<MyButton>("TitleItem" + i, root.transform), 0, -70 * i);
 			var backgrounds = Build.Obj("BGImages");
 			foreach (var name in TitleBackgrounds)
 				Build.Image("Image", Build.Panel(name, backgrounds.transform).transform, "title_bg_" + name.ToLowerInvariant());

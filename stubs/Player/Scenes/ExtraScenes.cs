@@ -40,10 +40,11 @@ namespace Player
 			Build.EventSystem();
 			Build.Obj("ChapterMenuDataManager").AddComponent<ChapterMenuDataManager>().csv_files = new[] { Build.Table("data/ChapterMenuData") };
 			var menu = Build.Obj("ChapterMenu");
-			Build.Text("TitleLeft", FadingButton("ButtonLeft", menu.transform).transform);
-			Build.Text("TitleRight", FadingButton("ButtonRight", menu.transform).transform);
-			FadingButton("VoiceCollection", menu.transform);
-			FadingButton("ArtGallery", menu.transform);
+			// The two chapters of a page side by side, the page arrows at the edges.
+			Build.Text("TitleLeft", Build.At(FadingButton("ButtonLeft", menu.transform), -400, 0).transform);
+			Build.Text("TitleRight", Build.At(FadingButton("ButtonRight", menu.transform), 400, 0).transform);
+			Build.At(FadingButton("VoiceCollection", menu.transform), -800, 0);
+			Build.At(FadingButton("ArtGallery", menu.transform), 800, 0);
 			MenuParts(menu.transform);
 			menu.AddComponent<ChapterMenu>();
 		}
@@ -56,12 +57,13 @@ namespace Player
 			Build.Obj("ButtonCaptionImage", Build.Panel("ButtonCaptionRoot", null).transform, typeof(ButtonCaptionUI));
 			foreach (var name in new[] { "HonpenHeader", "ReinHeader", "IllustHeader", "FDHeader", "HeaderText" }) Build.Obj(name);
 			var menu = Build.Obj("ArtGalleryMenu", null, typeof(Animator));
-			var tab = Build.Obj("PageTab", menu.transform);
+			// The page tabs above four columns of three pictures.
+			var tab = Build.At(Build.Obj("PageTab", menu.transform).transform, 0, 420).gameObject;
 			for (int i = 0; i < 4; i++) Build.Obj("Item" + i, tab.transform);
 			tab.AddComponent<MenuItemTab>();
 			for (int i = 0; i < 12; i++)
 			{
-				var slot = Build.Obj("saveslot" + i.ToString("00"), menu.transform, typeof(CanvasGroup));
+				var slot = Build.At(Build.Obj("saveslot" + i.ToString("00"), menu.transform, typeof(CanvasGroup)).transform, -540 + 360 * (i % 4), 200 - 250 * (i / 4));
 				var shine = Build.Image("Shine", slot.transform);
 				shine.gameObject.AddComponent<MyButton>().targetGraphic = shine;
 				foreach (var name in new[] { "Image", "NoData", "New" }) Build.Image(name, slot.transform);
@@ -78,10 +80,11 @@ namespace Player
 			Build.EventSystem();
 			Build.Obj("ConcertHallDataManager").AddComponent<ConcertHallDataManager>().csv_files = new[] { Build.Table("data/ConcertHallData_honpen") };
 			var menu = Build.Obj("ConcertHallMenu");
-			var pages = Build.Obj("PageTab", menu.transform);
+			// The page tabs above the list of tracks, one row a track, and the player's buttons below it.
+			var pages = Build.At(Build.Obj("PageTab", menu.transform).transform, 0, 100).gameObject;
 			for (int i = 0; i < 7; i++) Build.Obj("Item" + i, pages.transform);
 			pages.AddComponent<MenuItemTab>();
-			var list = Build.Obj("ButtonList", menu.transform);
+			var list = Build.At(Build.Obj("ButtonList", menu.transform).transform, 0, -1800).gameObject;
 			for (int i = 0; i < 4; i++)
 			{
 				var item = Build.Obj("Item" + i, list.transform);
@@ -94,7 +97,7 @@ namespace Player
 			list.AddComponent<MenuItemTab>();
 			for (int i = 0; i < 18; i++)
 			{
-				var button = Build.Button<MyButton>("ConcertHallTextButton (" + i + ")", menu.transform).transform;
+				var button = Build.At(Build.Button<MyButton>("ConcertHallTextButton (" + i + ")", menu.transform), 0, -100 * i).transform;
 				Build.Text("TextNo", button);
 				Build.Text("TextNo2", button);
 				Build.Image("Image_lyric", button, "icon_lyric");

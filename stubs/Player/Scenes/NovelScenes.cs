@@ -49,7 +49,7 @@ namespace Player
 			Build.Obj("GlobalObjectCreator", null, typeof(GlobalObjectCreator));
 			Build.Obj("NovelSceneRoot", null, typeof(NovelSceneMain), typeof(NovelPageManager));
 			Build.Obj("EventScriptParser", null, typeof(EventScriptParser));
-			Build.Panel("PauseButton", null).AddComponent<Button>();
+			Build.At(Build.Panel("PauseButton", null).AddComponent<Button>(), 880, 480); // top right
 			Build.Obj("Page00Camera", null, typeof(Camera));
 			Build.Obj("Page01Camera", null, typeof(Camera));
 			var main = Build.Obj("MainRenderCanvas", null, typeof(CanvasScaler));
@@ -76,20 +76,23 @@ namespace Player
 			face.AddComponent<FaceImageControl>();
 			window.AddComponent<CommonMesWin>();
 
-			var playback = Build.Panel("UI_Playback_Root", null);
+			// The playback bar starts hidden 100 below its place, a row at the bottom right.
+			var playback = Build.At(Build.Panel("UI_Playback_Root", null).transform, 0, -100).gameObject;
 			playback.AddComponent<uTweenValue>();
-			foreach (var name in new[] { "ButtonBackSkip", "ButtonAutoPlay", "ButtonSkip", "ButtonQuickSave", "ButtonQuickLoad", "ButtonVoice" })
-				((Image)Build.Button<MyButton>(name, playback.transform).targetGraphic).sprite = Build.Sprite(name);
-			((Image)Build.Button<MyButtonLongPress>("ButtonFast", playback.transform).targetGraphic).sprite = Build.Sprite("ButtonFast");
+			var names = new[] { "ButtonBackSkip", "ButtonAutoPlay", "ButtonSkip", "ButtonQuickSave", "ButtonQuickLoad", "ButtonVoice" };
+			for (int i = 0; i < names.Length; i++)
+				((Image)Build.At(Build.Button<MyButton>(names[i], playback.transform), 280 + 110 * i, -480).targetGraphic).sprite = Build.Sprite(names[i]);
+			((Image)Build.At(Build.Button<MyButtonLongPress>("ButtonFast", playback.transform), 940, -480).targetGraphic).sprite = Build.Sprite("ButtonFast");
 			playback.AddComponent<UI_Playback>();
 			Build.EventSystem();
 
+			// The pause menu on the left, the choices in the middle as the game centres four.
 			var pause = Build.Panel("PauseMenu", null);
 			pause.AddComponent<Animator>();
-			for (int i = 0; i < 6; i++) Build.Button<MyButton>("Item" + i, pause.transform);
+			for (int i = 0; i < 6; i++) Build.At(Build.Button<MyButton>("Item" + i, pause.transform), -660, 250 - 100 * i);
 			pause.AddComponent<SubMenuBase>();
 			var selection = Build.Panel("SelectionMenu", null);
-			for (int i = 0; i < 4; i++) Build.Button<MyButton>("Button" + i, selection.transform);
+			for (int i = 0; i < 4; i++) Build.At(Build.Button<MyButton>("Button" + i, selection.transform), 0, 150 - 100 * i);
 			selection.AddComponent<SelectionMenu>();
 
 			var movie = Build.Obj("Movie");

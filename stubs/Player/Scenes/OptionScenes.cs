@@ -33,7 +33,7 @@ namespace Player
 			Build.Obj("VideoPlayerSub", t, typeof(VideoPlayerControl));
 			var menu = Build.Obj("Menu", t).transform;
 			Tab("MainTab", menu, null, "サウンド", null, "テキスト", "システム", SystemMessage.CONFIG_TAB_GUIDE);
-			var groups = Build.Obj("MenuGroups", menu).transform;
+			var groups = Build.At(Build.Obj("MenuGroups", menu).transform, 0, -100);
 
 			var sound = Build.Obj("SoundOptionGroup", groups).transform;
 			Item<MenuItemSlider>("BGMVolume", sound, SystemMessage.CONFIG_BGM_VOL);
@@ -70,7 +70,8 @@ namespace Player
 		{
 			var go = Build.Obj(name, parent);
 			if (caption != SystemMessage.INVALID) Message(Build.Text("Label", go.transform), caption);
-			return go.AddComponent<T>();
+			// One row a child, top to bottom.
+			return Build.At(go.AddComponent<T>(), 0, -100 * go.transform.GetSiblingIndex());
 		}
 
 		/// <summary>A MenuItemTab with items "Item0".. labelled by a message id or a plain text

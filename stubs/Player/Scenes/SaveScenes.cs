@@ -16,7 +16,8 @@ namespace Player
 				Build.Text("PageText", go.transform);
 				for (int i = 0; i < SaveMenu.SLOT_NUM; i++)
 				{
-					var slot = Build.Button<MyButton>("Slot" + i, go.transform).transform;
+					// One row a slot.
+					var slot = Build.At(Build.Button<MyButton>("Slot" + i, go.transform), -480, 450 - 100 * i).transform;
 					foreach (var name in new[] { "Date", "Title", "Message" }) Build.Text(name, slot);
 				}
 				go.AddComponent<SaveMenu>();

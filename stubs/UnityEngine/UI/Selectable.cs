@@ -1,7 +1,6 @@
 // Stand-in for uGUI's Selectable, Navigation and SpriteState: interactable (with the CanvasGroups
 // above), the target graphic tinted by state, and moving the selection to the explicit target or
-// else to the next or previous selectable in hierarchy order.
-using System.Collections.Generic;
+// else, as Unity's automatic navigation does, to the nearest selectable on screen that way.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -122,23 +121,30 @@ namespace UnityEngine.UI
 
 		Selectable Next(MoveDirection dir)
 		{
-			bool across = dir == MoveDirection.Left || dir == MoveDirection.Right;
-			switch (m_mode)
-			{
-				case Navigation.Mode.Explicit:
-					return dir == MoveDirection.Up ? m_on_up : dir == MoveDirection.Down ? m_on_down
-						: dir == MoveDirection.Left ? m_on_left : dir == MoveDirection.Right ? m_on_right : null;
-				case Navigation.Mode.None: return null;
-				case Navigation.Mode.Horizontal: if (!across) return null; break;
-				case Navigation.Mode.Vertical: if (across) return null; break;
-			}
-			if (dir == MoveDirection.None) return null;
-			var list = new List<Selectable>();
+			if (m_mode == Navigation.Mode.Explicit)
+				return dir == MoveDirection.Up ? m_on_up : dir == MoveDirection.Down ? m_on_down
+					: dir == MoveDirection.Left ? m_on_left : dir == MoveDirection.Right ? m_on_right : null;
+			float dx = dir == MoveDirection.Right ? 1 : dir == MoveDirection.Left ? -1 : 0;
+			float dy = dir == MoveDirection.Up ? 1 : dir == MoveDirection.Down ? -1 : 0;
+			// Automatic is Horizontal | Vertical, as in Unity.
+			if ((dx == 0 && dy == 0) || ((int)m_mode & (dx != 0 ? 1 : 2)) == 0) return null;
+			// From the edge of this one's rect towards each candidate's centre, as Unity's FindSelectable:
+			// the best is the one with the largest distance along the move over the squared distance.
+			Rect r = ((RectTransform)transform).rect;
+			Vector2 from = Center(this) + new Vector2(r.width * dx, r.height * dy) * 0.5f;
+			Selectable best = null;
+			float max = 0;
 			foreach (var go in Engine.Hierarchy())
 				foreach (var s in go.GetComponents<Selectable>())
-					if (s == this || (s.IsActive() && s.IsInteractable() && s.m_mode != Navigation.Mode.None)) list.Add(s);
-			int i = list.IndexOf(this) + (dir == MoveDirection.Down || dir == MoveDirection.Right ? 1 : -1);
-			return i >= 0 && i < list.Count ? list[i] : null;
+				{
+					if (s == this || !s.IsActive() || !s.IsInteractable() || s.m_mode == Navigation.Mode.None) continue;
+					Vector2 v = Center(s) - from;
+					float dot = v.x * dx + v.y * dy;
+					if (dot > 0 && dot / v.sqrMagnitude > max) { max = dot / v.sqrMagnitude; best = s; }
+				}
+			return best;
 		}
+
+		static Vector2 Center(Selectable s) { return (Vector2)s.transform.position + ((RectTransform)s.transform).rect.center; }
 	}
 }
