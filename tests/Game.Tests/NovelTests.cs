@@ -5,6 +5,7 @@ using MyApplication;
 using Player;
 using UnityEngine;
 using Xunit;
+using static PlayerRun;
 
 // New game from the main story's title: the novel scene plays the first scenario's text, a
 // macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file. Choices
@@ -52,16 +53,16 @@ public class NovelTests
     public void KeysGoOnFromAThreeButtonChoiceToATwoButtonOneAndThePauseMenu()
     {
         Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
-        var player = PlayerRun.ToTitle(new GamePlayer());
+        var player = ToTitle(new GamePlayer());
         TransitionManager.Instance.RequestNovelScene("choicetest");
         player.Wait(4);
-        PlayerRun.Steps(player, "Down", "Down", "Down", "Submit");
+        Steps(player, "Down", "Down", "Down", "Submit");
         Assert.Contains("text Text: Two ways.", player.Screen());
         player.Step("Down");
         Assert.Contains("selected: Button0", player.Screen());
-        PlayerRun.Steps(player, "Down", "Submit");
+        Steps(player, "Down", "Submit");
         Assert.Contains("text Text: The end.", player.Screen());
-        PlayerRun.Steps(player, "Square", "Down");
+        Steps(player, "Square", "Down");
         Assert.Contains("selected: Item0", player.Screen());
         Assert.Empty(Engine.Errors);
     }

@@ -140,7 +140,8 @@ namespace UnityEngine.UI
 					if (s == this || !s.IsActive() || !s.IsInteractable() || s.m_mode == Navigation.Mode.None) continue;
 					Vector2 v = Center(s) - from;
 					float dot = v.x * dx + v.y * dy;
-					if (dot > 0 && dot / v.sqrMagnitude > max) { max = dot / v.sqrMagnitude; best = s; }
+					float score = dot / v.sqrMagnitude;
+					if (dot > 0 && score > max) { max = score; best = s; }
 				}
 			return best;
 		}
