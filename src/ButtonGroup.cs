@@ -308,9 +308,10 @@ public class ButtonGroup : MonoBehaviour
             {
                 EventSystem event_sys = GameObject.Find("EventSystem").GetComponent<EventSystem>();
 
-                // A move restores selection only when nothing is selected. Resetting the axes
-                // keeps the same press from also moving the new selection.
-                if (!event_sys.currentSelectedGameObject)
+                // A move restores selection only when nothing is selected, or when the selected
+                // item is disabled (another group was deactivated with it selected) and takes no
+                // move. Resetting the axes keeps the same press from also moving the new selection.
+                if (!event_sys.currentSelectedGameObject || !event_sys.currentSelectedGameObject.GetComponent<Selectable>().IsActive())
                 {
                     SelectFirstItem(false, true);
 

@@ -8,8 +8,8 @@ using Xunit;
 using static PlayerRun;
 
 // New game from the main story's title: the novel scene plays the first scenario's text, a
-// macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file. Choices
-// and the pause menu with the keys alone.
+// macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file, whose end
+// goes back to the title. Choices, also after the pause menu has closed, with the keys alone.
 [Collection("Player")]
 public class NovelTests
 {
@@ -46,17 +46,19 @@ public class NovelTests
         Assert.DoesNotContain("text Text: Stay inside", player.Screen());
         player.Step("Submit");
         Assert.Contains("text Text: In the second file.", player.Screen());
+        Steps(player, "wait 1", "Submit", "wait 2");
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
         Assert.Empty(Engine.Errors);
     }
 
     [Fact]
-    public void KeysGoOnFromAThreeButtonChoiceToATwoButtonOneAndThePauseMenu()
+    public void KeysGoOnThroughThePauseMenuAndAThreeButtonChoiceToATwoButtonOne()
     {
         Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
         var player = ToTitle(new GamePlayer());
         TransitionManager.Instance.RequestNovelScene("choicetest");
         player.Wait(4);
-        Steps(player, "Down", "Down", "Down", "Submit");
+        Steps(player, "Square", "Down", "Cancel", "Down", "Down", "Down", "Submit");
         Assert.Contains("text Text: Two ways.", player.Screen());
         player.Step("Down");
         Assert.Contains("selected: Button0", player.Screen());
