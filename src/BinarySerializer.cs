@@ -56,6 +56,7 @@ public class BinarySerializer
     public bool BeginLoad(string filename)
     {
 		is_load = true;
+		load_from_byte_array = false;
 
         filename_ = filename;
 		byte[] bytes = null;
@@ -119,6 +120,7 @@ public class BinarySerializer
         string info_string = "version";
 
         is_load = false;
+        load_from_byte_array = false;
         byte_array.Clear();
 
         Serialize(ref info_string);

@@ -271,7 +271,31 @@ public class ConsoleSaveManager : MonoBehaviour {
 
         ES2Reader reader = ES2Reader.Create(saveDataBytes, settings);
 
-        instance.StartCoroutine(ReadVirtualFileAsync(reader));
+        instance.StartCoroutine(ReadVirtualFileOrMarkCorrupt(ReadVirtualFileAsync(reader), reader));
+    }
+
+    /// <summary>
+    /// Steps the page read; when a damaged file makes a read throw, the page is left empty, the
+    /// load ends as corrupt and the reader is released.
+    /// </summary>
+    private static IEnumerator ReadVirtualFileOrMarkCorrupt(IEnumerator read, ES2Reader reader)
+    {
+        while (true)
+        {
+            try
+            {
+                if (!read.MoveNext()) yield break;
+            }
+            catch (Exception)
+            {
+                vitaVirtualPages[liveSavePage].Initialize(false);
+                loadCorrupt = true;
+                pageLoadComplete = true;
+                reader.Dispose();
+                yield break;
+            }
+            yield return read.Current;
+        }
     }
 
     /// <summary>
@@ -419,8 +443,7 @@ public class ConsoleSaveManager : MonoBehaviour {
     }
 
 	/// <summary>
-	/// An index of 8 or more skips the in-memory reset, but the file for liveSavePage is still
-	/// deleted.
+	/// An index of 8 or more skips the in-memory reset and names no page file.
 	/// </summary>
 	public static void EraseSaveSlot(int slotIndex)
 	{
@@ -430,8 +453,7 @@ public class ConsoleSaveManager : MonoBehaviour {
             vitaVirtualPages[slotIndex].Initialize(false);
         }
 		
-		// The deleted file follows liveSavePage, not slotIndex.
-		string fullFilePath = NovelSceneMain.GetSaveDirName() + "/page" + liveSavePage.ToString() + ".sav";
+		string fullFilePath = NovelSceneMain.GetSaveDirName() + "/page" + slotIndex.ToString() + ".sav";
 		
 		if( System.IO.File.Exists( fullFilePath ) )
 		{

@@ -37,7 +37,7 @@ void Start () {
         if (ConsoleSaveManager.loadCorrupt)
         {
             yield return StartCoroutine(MyApplication.CommonDialog.StartConfirmDialog(SystemMessageDataManager.GetMessage(MyApplication.Label.SystemMessage.SPLASH_SYS_ERROR), string.Empty));
-            // Passes 8, so no in-memory page is reset; only the file of the live page is removed.
+            // Passes 8, so no in-memory page is reset and no page file is removed.
             ConsoleSaveManager.EraseSaveSlot(8);
             while (!ConsoleSaveManager.fileDeletionComplete)
             {

@@ -63,6 +63,21 @@ public class SaveLoadTests
     }
 
     [Fact]
+    public void QuickLoadOfADamagedQuickSaveErasesItAndGoesToTheTitle()
+    {
+        var player = StartScenario(NewHome());
+        Steps(player, "Submit", "Start", "wait 1");
+        string page = Path.Combine(NovelSceneMain.GetSaveDirName(), "page6.sav");
+        byte[] bytes = File.ReadAllBytes(page);
+        File.WriteAllBytes(page, bytes[..^4]);
+        Steps(player, "Select", "click ButtonYes", "wait 3");
+        Assert.Contains(player.Screen(), l => l.Contains("クイックセーブデータが破損しています。"));
+        Steps(player, "click ButtonNo", "wait 1");
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.False(File.Exists(page));
+    }
+
+    [Fact]
     public void AutoSavesAtTheTitleAndAtAChoice()
     {
         var player = StartScenario(NewHome(), true);
@@ -110,5 +125,29 @@ public class SaveLoadTests
         Steps(player, "Submit", "wait 3");
         Assert.Contains("text Text: Two steps, count 2.", player.Screen());
         Assert.Empty(Engine.Errors);
+    }
+}
+
+// The save stream itself: one serializer saves, loads its bytes back and saves again.
+public class BinarySerializerTests
+{
+    [Fact]
+    public void SavesAgainAfterALoadFromMemory()
+    {
+        var se = new BinarySerializer();
+        string text = "first";
+        se.BeginSave(5);
+        se.Serialize(ref text);
+        byte[] bytes = se.GetBytes();
+        se.BeginLoad(ref bytes);
+        se.Serialize(ref text);
+        text = "second";
+        se.BeginSave(6);
+        se.Serialize(ref text);
+        bytes = se.GetBytes();
+        se.BeginLoad(ref bytes);
+        se.Serialize(ref text);
+        Assert.Equal(6, se.VersionCode);
+        Assert.Equal("second", text);
     }
 }
