@@ -31,11 +31,12 @@ public class CoroutineStateMachine : MonoBehaviour {
     }
 
     /// <summary>
-    /// current_coroutine_ is cleared only here and never assigned, so SetNextState always starts
-    /// the routine at once.
+    /// current_coroutine_ holds the running state until it ends, so a SetNextState meanwhile is
+    /// queued.
     /// </summary>
     IEnumerator StateCoroutine(IEnumerator routine)
     {
+        current_coroutine_ = routine;
         yield return StartCoroutine(routine);
         current_coroutine_ = null;
 

@@ -23,8 +23,8 @@ class EvalFunction
     }
 
     /// <summary>
-    /// Takes the substring from the first "(" with length equal to the index of ")", not up to it,
-    /// so nesting is not handled.
+    /// Evaluates the text of one bracket group: a comparison or a logical group gives True or
+    /// False, anything else an int.
     /// </summary>
     static string EvalSub(string exp, ref Dictionary<string, int> value_list)
     {
@@ -33,7 +33,7 @@ class EvalFunction
             string args = exp.Substring(exp.IndexOf("("), exp.IndexOf(")"));
             exp = exp.Replace(args, EvalSub(args, ref value_list));
         }
-        if (exp.IndexOf("<") != -1 || exp.IndexOf(">") != -1 || exp.IndexOf("==") != -1 || exp.IndexOf("!=") != -1)
+        if (exp.IndexOf("<") != -1 || exp.IndexOf(">") != -1 || exp.IndexOf("==") != -1 || exp.IndexOf("!=") != -1 || exp.IndexOf("||") != -1 || exp.IndexOf("&&") != -1)
             return EvalBoolean(exp, ref value_list).ToString();
         else
             return EvalInt(exp, ref value_list).ToString();
@@ -56,7 +56,8 @@ class EvalFunction
             {
                 int index = exp.IndexOf(op, last_index);
                 if (index == -1) break;
-                operators_info_list.Add(new OperatorInfo(op, index));
+                // A "-" straight after another operator is the sign of the number after it.
+                if (op != "-" || index == 0 || "+-*/".IndexOf(exp[index - 1]) == -1) operators_info_list.Add(new OperatorInfo(op, index));
                 last_index = index + op.Length;
             }
         }
@@ -97,10 +98,10 @@ class EvalFunction
     {
         exp = exp.Replace(" ", string.Empty);
 
-        // Innermost-first is not guaranteed: it pairs the first "(" with the first ")".
+        // Innermost first: the last "(" is paired with the first ")" after it.
         while (exp.IndexOf("(") != -1)
         {
-            string args = exp.Substring(exp.IndexOf("(") + 1, exp.IndexOf(")") - exp.IndexOf("(") - 1);
+            string args = exp.Substring(exp.LastIndexOf("(") + 1, exp.IndexOf(")", exp.LastIndexOf("(")) - exp.LastIndexOf("(") - 1);
             exp = exp.Replace("(" + args + ")", EvalSub(args, ref value_list));
         }
 
@@ -168,14 +169,14 @@ class EvalFunction
 
         while (exp.IndexOf("(") != -1)
         {
-            string args = exp.Substring(exp.IndexOf("(") + 1, exp.IndexOf(")") - exp.IndexOf("(") - 1);
+            string args = exp.Substring(exp.LastIndexOf("(") + 1, exp.IndexOf(")", exp.LastIndexOf("(")) - exp.LastIndexOf("(") - 1);
             exp = exp.Replace("(" + args + ")", EvalSub(args, ref value_list));
         }
 
         #region + -
         // A leading "-" gives an empty left operand, which logs a warning and counts as 0, so "-3"
         // evaluates to -3.
-        if (exp.IndexOf("+") != -1 || exp.IndexOf("-") != -1)
+        if (FindOperators(exp, "+", "-").Count > 0)
         {
             List<OperatorInfo> operators_info_list = FindOperators(exp, "+", "-");
             int value = EvalInt(exp.Substring(0, operators_info_list[0].StartIndex), ref value_list);

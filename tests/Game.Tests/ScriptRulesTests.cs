@@ -58,6 +58,18 @@ public class EvalFunctionTests
         var v = Vars();
         Assert.Equal(20, EvalFunction.EvalInt("(2+3)*4", ref v));
         Assert.True(EvalFunction.EvalBoolean("(f.a+1)==4", ref v));
+        Assert.Equal(19, EvalFunction.EvalInt("((2+3)*4)-1", ref v));
+        Assert.True(EvalFunction.EvalBoolean("((f.a+1)*2)==8", ref v));
+        Assert.True(EvalFunction.EvalBoolean("(sf.b || f.a) && f.a==3", ref v));
+    }
+
+    [Fact]
+    public void ANegativeGroupKeepsItsSign()
+    {
+        var v = Vars();
+        Assert.Equal(8, EvalFunction.EvalInt("5-(0-3)", ref v));
+        Assert.Equal(-6, EvalFunction.EvalInt("2*(0-f.a)", ref v));
+        Assert.Equal(-2, EvalFunction.EvalInt("6/(1-4)", ref v));
     }
 
     [Fact]
