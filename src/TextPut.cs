@@ -78,7 +78,7 @@ public class TextPut : UIBehaviour, IMeshModifier
 	{
 		ruby_position_callback.Clear();
 		original_message = str;
-		need_clear = true;
+		OnSetText();
 		need_update = true;
 	}
 	public	void	AddText( string str )
@@ -92,6 +92,7 @@ public class TextPut : UIBehaviour, IMeshModifier
 		ruby_position_callback.Clear();
 		original_message = string.Empty;
 		OnSetText();
+		need_update = true;
 	}
 	public int GetOrigMessageLength()
 	{
@@ -134,29 +135,29 @@ public class TextPut : UIBehaviour, IMeshModifier
 
 		if( 0 <= last_italic ) {
 			// Tag keys encode their order. Closing tags use (start+1)*100 plus 0 to 2, which sorts
-			// above every opening key. Opening tags use (start+1)*10 plus 0 to 2. Sorting by
-			// descending key therefore writes all closes before the reopens, in the order colour,
-			// size, italic.
+			// above every opening key. Opening tags use -(start+1)*10 plus 0 to 2. Sorting by
+			// descending key therefore writes all closes, the latest style first, before the
+			// reopens, the earliest style first and, at one start, in the order colour, size, italic.
 			add_tag.Add( (last_italic+1)*100 + 2, "</I>" );
 			if( !force_close ) {
 				// Italic is reopened unless this index turns it off; size and colour are reopened
 				// only when this index sets no new value.
 				if( !italic_info.ContainsKey( index ) || italic_info[ index ]) {
-					add_tag.Add( (last_italic+1)*10, "<I>" );
+					add_tag.Add( -(last_italic+1)*10, "<I>" );
 				}
 			}
 		}
 		if( 0 <= last_fontsize ) {
 			add_tag.Add( (last_fontsize+1)*100 + 1, "</size>" );
 			if( !fontsize_info.ContainsKey( index ) && !force_close ) {
-				add_tag.Add( (last_fontsize+1)*10 + 1, "<size=" + fontsize_info[ last_fontsize ] + ">" );
+				add_tag.Add( -(last_fontsize+1)*10 + 1, "<size=" + fontsize_info[ last_fontsize ] + ">" );
 			}
 		}
 		if( 0 <= last_color ) {
 			add_tag.Add( (last_color+1)*100 + 0, "</color>" );
 			if( !color_info.ContainsKey( index ) && !force_close ) {
 				var color = color_info[ last_color ];
-				add_tag.Add( (last_color+1)*10 + 2, "<color=#"
+				add_tag.Add( -(last_color+1)*10 + 2, "<color=#"
 					+((int)(color.r*255)).ToString("x2")
 					+((int)(color.g*255)).ToString("x2")
 					+((int)(color.b*255)).ToString("x2")
@@ -251,10 +252,15 @@ public class TextPut : UIBehaviour, IMeshModifier
 
 		MatchCollection results = Regex.Matches( message, @"<.*?>" );
 		for( int i = 0; i < results.Count; i++ ) {
-			// Each tag's entry is set to minus its length times PUT_INTERVAL, which cancels the
-			// put time of the tag's own characters so that markup adds no reveal delay. This
-			// overwrites any pause recorded at the same index.
-			timer_delay_data[ results[ i ].Index ] = (-results[ i ].Length) * PUT_INTERVAL;
+			// Each tag's entry gets minus its length times PUT_INTERVAL, which cancels the put time
+			// of the tag's own characters so that markup adds no reveal delay. A pause recorded at
+			// the same index is kept.
+			if( timer_delay_data.ContainsKey( results[ i ].Index ) ) {
+				timer_delay_data[ results[ i ].Index ] += (-results[ i ].Length) * PUT_INTERVAL;
+			}
+			else {
+				timer_delay_data.Add( results[ i ].Index, (-results[ i ].Length) * PUT_INTERVAL );
+			}
 		}
 
 		GetComponent<Text>().text = message;
@@ -367,16 +373,13 @@ public class TextPut : UIBehaviour, IMeshModifier
 			}
 
 			// A letter starts at index*PUT_INTERVAL plus the delays before it, and goes from clear
-			// to opaque over FADE_TEXT_NUM intervals.
+			// to its own alpha over FADE_TEXT_NUM intervals.
 			var gain = (timer - add_timer - PUT_INTERVAL * index) / PUT_INTERVAL / FADE_TEXT_NUM;
-			if( gain >= 1.0f ) {
-				vec.color.a = 255;
-			}
-			else if( gain > 0.0f ) {
-				vec.color.a = (byte)(255 * gain);
-			}
-			else {
+			if( gain <= 0.0f ) {
 				vec.color.a = 0;
+			}
+			else if( gain < 1.0f ) {
+				vec.color.a = (byte)(vec.color.a * gain);
 			}
 
 			if( i % 6 == 0 && ruby_position_callback.ContainsKey( index ) ) {

@@ -90,6 +90,7 @@ public class TextPutTMPro : UIBehaviour
 		GetComponent<TMPro.TextMeshProUGUI>().text = string.Empty;
 
 		_textMesh = GetComponent<TMPro.TextMeshProUGUI>();
+		_textInfo = _textMesh.textInfo;
 		// TMP rebuilds vertices at full alpha, so the reveal alpha must be reapplied after every
 		// rebuild.
 		_textMesh.RegisterDirtyVerticesCallback(() => { AnimateVertexColors(); });
@@ -242,7 +243,8 @@ public class TextPutTMPro : UIBehaviour
         }
 
         // Keys only order the tags. Closers sort by (start+1)*100 plus a slot; reopeners by
-        // (start+1)*10 plus a slot. E.g. italic from 4 closes with key 502.
+        // -(start+1)*10 plus a slot, so they never meet a closer. E.g. italic from 4 closes with
+        // key 502 and reopens with -50.
         var tags = new Dictionary<int, string>();
 		if (i_index >= 0)
 		{
@@ -253,7 +255,7 @@ public class TextPutTMPro : UIBehaviour
                 // Italic is reopened unless index itself turns it off.
                 if (!italic_info.ContainsKey(index) || italic_info[index])
                 {
-                    tags.Add((i_index+1)*10, "<I>");
+                    tags.Add(-(i_index+1)*10, "<I>");
                 }
             }
 
@@ -265,7 +267,7 @@ public class TextPutTMPro : UIBehaviour
             // Not reopened when a new size starts at index; AddTag writes that one.
             if (!fontsize_info.ContainsKey(index) && !force_close)
             {
-                tags.Add((fontsize_index+1)*10+1, "<size=" + fontsize_info[fontsize_index] + ">");
+                tags.Add(-(fontsize_index+1)*10+1, "<size=" + fontsize_info[fontsize_index] + ">");
             }
 		}
 
@@ -277,7 +279,7 @@ public class TextPutTMPro : UIBehaviour
             {
                 Color c = color_info[color_index];
                 // #RRGGBBAA with truncated channels, e.g. 0.5 gives 7f.
-                tags.Add((color_index + 1) * 10 + 2, "<color=#"
+                tags.Add(-(color_index + 1) * 10 + 2, "<color=#"
                     + ((int)(255 * c.r)).ToString("x2")
                     + ((int)(255 * c.g)).ToString("x2")
                     + ((int)(255 * c.b)).ToString("x2")
@@ -296,7 +298,9 @@ public class TextPutTMPro : UIBehaviour
             }
         }
 
-        for (int i = 0; i < order; i++)
+        // Highest key first: the closes, the latest style first, then the reopens, the earliest
+        // first.
+        for (int i = order; i >= -order; i--)
         {
             foreach (var tag in tags)
             {
@@ -384,7 +388,7 @@ public class TextPutTMPro : UIBehaviour
                     index = tag.Key;
                 }
             }
-            for (int i = 0; i < index; i++)
+            for (int i = 0; i <= index; i++)
             {
                 foreach (var tag in tag_list)
                 {

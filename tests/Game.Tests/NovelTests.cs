@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using MyApplication;
 using Player;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static PlayerRun;
 
@@ -66,6 +68,42 @@ public class NovelTests
         Assert.Contains("text Text: The end.", player.Screen());
         Steps(player, "Square", "Down");
         Assert.Contains("selected: Item0", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void FontTagsNestAndCloseInTheMessageText()
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
+        var player = ToTitle(new GamePlayer());
+        TransitionManager.Instance.RequestNovelScene("fonttest");
+        player.Wait(4);
+        Assert.Contains("text Text: Once upon a red day.", player.Screen());
+        Assert.Equal("<I>Once upon</I><I><color=#ff0000ff> a red</color></I><I><color=#ff0000ff><size=100> day.</size></color></I>",
+            GameObject.Find("MessageWindow").transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
+
+        // A text of its own runs its first frame; the uGUI one keeps the marks and the pause set
+        // with its text in one frame, and nests its tags.
+        Build.Text("Other", null).gameObject.AddComponent<TextPutTMPro>();
+        var plain = Build.Obj("Plain", null, typeof(Text), typeof(HyphenationJpn)).AddComponent<TextPut>();
+        plain.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 100);
+        plain.SetText("ab");
+        plain.AddDelay(1);
+        plain.SetColorInfo(new Color(1, 0, 0));
+        plain.AddText("cd");
+        player.Frames(1);
+        Assert.Equal("ab<color=#ff0000ff>cd</color>", plain.GetComponent<Text>().text);
+        Assert.Equal(TextPut.PUT_INTERVAL * 9 + 1, plain.GetMaxTime(), 4);
+        plain.SetText("");
+        plain.SetItalicInfo(true);
+        plain.AddText("Once upon");
+        plain.SetColorInfo(new Color(1, 0, 0));
+        plain.AddText(" a red");
+        plain.SetSizeInfo(20);
+        plain.AddText(" day.");
+        player.Frames(1);
+        Assert.Equal("<I>Once upon</I><I><color=#ff0000ff> a red</color></I><I><color=#ff0000ff><size=20> day.</size></color></I>",
+            plain.GetComponent<Text>().text);
         Assert.Empty(Engine.Errors);
     }
 }
