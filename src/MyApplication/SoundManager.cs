@@ -138,22 +138,26 @@ namespace MyApplication {
                 return;
 
             var clip = asset_bundle_se.LoadAsset(filename) as AudioClip;
-            // Cached once per name so the bundle is read only on the first request.
-            SE_map.Add(clip.name, clip);
+            // Cached under the requested name so the bundle is read only on the first request; a
+            // missing clip is not cached, and the caller logs it as not found.
+            if(clip != null)
+                SE_map.Add(filename, clip);
         }
         void TryLoadVoice(string filename) {
             if(Voice_map.ContainsKey(filename))
                 return;
 
             var clip = asset_bundle_voice.LoadAsset(filename) as AudioClip;
-            Voice_map.Add(clip.name, clip);
+            if(clip != null)
+                Voice_map.Add(filename, clip);
         }
         void TryLoadBGM(string filename) {
             if(BGM_map.ContainsKey(filename))
                 return;
 
             var clip = asset_bundle_bgm.LoadAsset(filename) as AudioClip;
-            BGM_map.Add(clip.name, clip);
+            if(clip != null)
+                BGM_map.Add(filename, clip);
         }
 
         void Start() {
@@ -325,6 +329,7 @@ namespace MyApplication {
             for(int i = (int)BGM_LAYER.PRIORITY_MAX; i>=0; i--) {
                 if(bgm_layer_work[i].playing_bgm != MyApplication.Label.BGM.INVALID) {
                     playing_bgm = (BGM_LAYER)i;
+                    break;
                 }
             }
 
@@ -359,11 +364,15 @@ namespace MyApplication {
             for(int i = (int)layer-1; i >= 0; i--) {
                 if(bgm_layer_work[i].playing_bgm != MyApplication.Label.BGM.INVALID) {
                     {
+                        // The label is cleared first, so PlayBGM does not take it as already
+                        // playing and return without starting it.
+                        MyApplication.Label.BGM lower_bgm = bgm_layer_work[i].playing_bgm;
+                        bgm_layer_work[i].playing_bgm = MyApplication.Label.BGM.INVALID;
                         if(fade_time > 0.0f) {
-                            PlayBGM(bgm_layer_work[i].playing_bgm, (BGM_LAYER)i, bgm_layer_work[i].target_volume, true, fade_time, 0.5f);
+                            PlayBGM(lower_bgm, (BGM_LAYER)i, bgm_layer_work[i].target_volume, true, fade_time, 0.5f);
                         }
                         else {
-                            PlayBGM(bgm_layer_work[i].playing_bgm, (BGM_LAYER)i, bgm_layer_work[i].target_volume, false, 0.0f, 1.0f);
+                            PlayBGM(lower_bgm, (BGM_LAYER)i, bgm_layer_work[i].target_volume, false, 0.0f, 1.0f);
                         }
                     }
                     return;
@@ -371,7 +380,9 @@ namespace MyApplication {
             }
 
             // With no layer left, the music fades out and the index moves to the silent source so
-            // the next PlayBGM starts on it.
+            // the next PlayBGM starts on it. A fade-in still waiting or running is stopped first, so
+            // it cannot start the stopped music again.
+            stopFadeIn();
             if(fade_time > 0.0f){
                 fadeOutCoroutine = fadeOutBGM(BGMsource[active_bgmsource], fade_time);
                 StartCoroutine(fadeOutCoroutine);
@@ -455,12 +466,16 @@ namespace MyApplication {
         }
         void PlaySE (AudioClip audio_clip, float fade_time = 0, float volume = 1.0f, int key = -1, bool loop = false) {
 
-            // Takes the first idle source, and resets whatever key and fade flag it still held
-            // from earlier use.
+            // Takes the first idle source, and resets whatever key, fade and fade flag it still
+            // held from earlier use.
             foreach(var source in SEsources) {
 
                 if(!source.audio_source.isPlaying){
                     source.Clear();
+                    if(source.fadeCoroutine != null) {
+                        StopCoroutine(source.fadeCoroutine);
+                        source.fadeCoroutine = null;
+                    }
 
                     if(fade_time > 0.0f){
                         // play sound from first (preventing appearing peak)

@@ -85,6 +85,24 @@ public class MediaTests
     }
 
     [Fact]
+    public void SoundsKeepTheirVolumeAndStopWhenAsked()
+    {
+        var player = StartScenario("soundtest", NewHome());
+        Assert.Contains("se: BELL", player.Screen());
+        var bell = Array.Find(SoundManager.Instance.GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == "BELL");
+        Assert.Equal(0.5f * SoundManager.Instance.master_volume.SE, bell.volume, 3);
+
+        var screen = Next(player, 2);
+        Assert.Contains("se: CLICK", screen);
+        Assert.DoesNotContain("se: BELL", screen);
+
+        screen = Next(player, 3);
+        Assert.Contains("text Text: Stopped.", screen);
+        Assert.DoesNotContain(screen, l => l.StartsWith("bgm"));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
     public void MovieIsSkippedOnlyOnceRead()
     {
         string home = NewHome();
