@@ -123,9 +123,8 @@ namespace MyApplication{
 
                 page_index_ = min_page_index;
 
-                // Tab indices outside the allowed range are disabled. The loop runs to
-                // MAX_PAGE_NUM, so index 11 is never touched.
-                for (int i = 0; i < MAX_PAGE_NUM; ++i) {
+                // Tab indices outside the allowed range, up to MAX_PAGE_NUM, are disabled.
+                for (int i = 0; i <= MAX_PAGE_NUM; ++i) {
                     if (i < min_page_index || max_page_index < i) {
                         tab.SetDeactiveIndex(i);
                     }

@@ -109,6 +109,18 @@ public class ExtraTests
     }
 
     [Fact]
+    public void ArtGalleryPageTabGoesNoFurtherThanTheLastOpenPage()
+    {
+        var player = Boot("sf.fataend");
+        player.Step("click ArtGallery");
+        Steps(player, "Up", "Up");
+        for (int i = 0; i < 4; i++) Steps(player, "Right", "wait 1");
+        for (int i = 0; i < 3; i++) Steps(player, "L1", "wait 1");
+        Assert.Contains("image Image: thumb_room", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
     public void ConcertHallPlaysTracksAndShowsLyrics()
     {
         var player = Boot("sf.fataend");

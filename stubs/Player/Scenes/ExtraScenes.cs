@@ -57,9 +57,9 @@ namespace Player
 			Build.Obj("ButtonCaptionImage", Build.Panel("ButtonCaptionRoot", null).transform, typeof(ButtonCaptionUI));
 			foreach (var name in new[] { "HonpenHeader", "ReinHeader", "IllustHeader", "FDHeader", "HeaderText" }) Build.Obj(name);
 			var menu = Build.Obj("ArtGalleryMenu", null, typeof(Animator));
-			// The page tabs above four columns of three pictures.
+			// The twelve page tabs above four columns of three pictures.
 			var tab = Build.At(Build.Obj("PageTab", menu.transform).transform, 0, 420).gameObject;
-			for (int i = 0; i < 4; i++) Build.Obj("Item" + i, tab.transform);
+			for (int i = 0; i < 12; i++) Build.Obj("Item" + i, tab.transform);
 			tab.AddComponent<MenuItemTab>();
 			for (int i = 0; i < 12; i++)
 			{
