@@ -369,7 +369,7 @@ namespace MyApplication
         {
             //前の名前入りの喋りにそれを付与
             if(constructing_button != null) {
-                constructing_button.voice_speaker = System.Text.RegularExpressions.Regex.Replace(new_line, "<.*>", string.Empty);
+                constructing_button.voice_speaker = System.Text.RegularExpressions.Regex.Replace(new_line, "<.*?>", string.Empty);
                 constructing_button = null;
             }
             // 表示範囲内にセリフが入る場合はボタンを出す

@@ -61,6 +61,17 @@ public class PlaybackTests
 	}
 
 	[Fact]
+	public void VoiceSaveKeepsASpeakerNameThatHoldsTags()
+	{
+		var player = Open(NewHome(), "*p6|");
+		player.Step("Triangle"); player.Step("Submit");
+		player.Step("Square"); player.Wait(1);
+		player.Step("Square");
+		Assert.Contains("text Text_speaker: － Cid －", player.Screen());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void BacklogScrollsWithUpAndDown()
 	{
 		var player = Open(NewHome(), "*p5|");
