@@ -134,6 +134,7 @@ namespace MyApplication
                         Time.timeScale = 1.0f;
                         break;
                     case SceneTypeEnum.BACK_FROM_BATTLE:
+                        SceneManager.LoadScene("TitleMenuScene");
                         break;
                     case SceneTypeEnum.NOVEL_SCENE:
                         SceneManager.LoadScene("NovelScene");

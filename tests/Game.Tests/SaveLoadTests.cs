@@ -93,6 +93,16 @@ public class SaveLoadTests
     }
 
     [Fact]
+    public void BackFromBattleReturnsToTheTitle()
+    {
+        var player = StartScenario(NewHome());
+        TransitionManager.Instance.RequestBackFromBattleScene();
+        player.Wait(2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Contains("bgm: Reencarnacao_ inst", player.Screen());
+    }
+
+    [Fact]
     public void QuickLoadWithoutAQuickSaveSaysSoAfterASlotSave()
     {
         var player = StartScenario(NewHome());
