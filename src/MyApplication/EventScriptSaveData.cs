@@ -42,9 +42,9 @@ namespace MyApplication
         /// <param name="savedata_index">セーブデータのファイルインデックス番号</param>
         public void BeginSave(int savedata_index)
         {
-            // Passes the version number, not a file name, so savedata_index is not used when
-            // saving.
-            BeginSave( CURRENT_VERSION );
+            // Passes the version number to the base serializer, not a file name, so
+            // savedata_index is not used when saving.
+            base.BeginSave( CURRENT_VERSION );
         }
     }
 }

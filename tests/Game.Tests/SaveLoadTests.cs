@@ -122,3 +122,24 @@ public class SaveLoadTests
         Assert.Empty(Engine.Errors);
     }
 }
+
+// The slot save stream on its own, begun as a slot save and read back.
+public class EventScriptSaveDataTests
+{
+    [Fact]
+    public void BeginSaveStartsAStreamWithTheCurrentVersion()
+    {
+        var save = new EventScriptSaveData();
+        save.BeginSave(3);
+        string name = "savetest";
+        save.Serialize(ref name);
+
+        var load = new BinarySerializer();
+        load.SetBytes(save.GetBytes());
+        load.BeginLoadFromMemory();
+        string read = "";
+        load.Serialize(ref read);
+        Assert.Equal(EventScriptSaveData.CURRENT_VERSION, load.VersionCode);
+        Assert.Equal("savetest", read);
+    }
+}
