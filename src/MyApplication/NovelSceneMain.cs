@@ -334,8 +334,8 @@ namespace MyApplication
                 return false;
             }
             binary_serializer.BeginSave(EventScriptSaveData.CURRENT_VERSION);
-            // The script name written here is the one the scene was requested with, not
-            // necessarily the one Start chose as a fallback.
+            // The script name written here is the running script's: StartEvent, and a jump to
+            // another file, store it in the init data.
             playing_script_name = SingletonMonoBehaviour<TransitionManager>.Instance.novelscene_init_data_.script_name;
             binary_serializer.Serialize(ref playing_script_name);
             binary_serializer.Serialize(ref tag_name);
@@ -404,10 +404,12 @@ namespace MyApplication
             tex.Apply();
             
 
-            // The thumbnail is saved as a 320x180 PNG. The full-size capture is destroyed right
-            // after scaling.
-            byte[] bytes = ScaleTexture(tex, 320, 180).EncodeToPNG();
+            // The thumbnail is saved as a 320x180 PNG. The full-size capture and the thumbnail
+            // are destroyed right after encoding.
+            Texture2D thumb = ScaleTexture(tex, 320, 180);
+            byte[] bytes = thumb.EncodeToPNG();
             Destroy(tex);
+            Destroy(thumb);
             
             ///以前はコメント表示していたのだが、カンペ修正の都合で、クリア時に別のシーンでセーブをすることになったので、シーン跨ぎになる。MessageWindowはポーズ中だと更新が止まり、
             ///セーブ前にコメント表示を求めててもセーブ時にはコメントがリセットされているので期待通りの動きをしない。
