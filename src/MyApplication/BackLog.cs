@@ -220,12 +220,6 @@ namespace MyApplication
                 down_arrow.GetComponent<Image>().enabled = true;
             }
 
-            if(scroll_value_ == max_scroll_) {
-                up_arrow.GetComponent<Image>().enabled = false;
-            } else {
-                up_arrow.GetComponent<Image>().enabled = true;
-            }
-
             //disp_text構築
             foreach(VoiceInfo button in voice_buttons) {
                 Destroy(button.obj);
@@ -269,6 +263,12 @@ namespace MyApplication
             }
 
             max_scroll_ = line_count - MAX_DISP_LINE;
+
+            if(scroll_value_ >= max_scroll_) {
+                up_arrow.GetComponent<Image>().enabled = false;
+            } else {
+                up_arrow.GetComponent<Image>().enabled = true;
+            }
 
             //場合によっては斜体表示をどーにかする
             log_text.text = string.Empty;

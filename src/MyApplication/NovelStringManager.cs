@@ -34,9 +34,9 @@ namespace MyApplication
         public string GetString(string filename, int line)
         {
             int column = 0;
-            // An ".xls" suffix is removed so callers may pass the spreadsheet file name; an
-            // unknown sheet name throws KeyNotFoundException.
-            return csv_array[filename.Replace(".xls", string.Empty)].getValue(line, column);
+            // An ".xls" or ".xlsx" suffix is removed so callers may pass the spreadsheet file
+            // name; an unknown sheet name throws KeyNotFoundException.
+            return csv_array[System.Text.RegularExpressions.Regex.Replace(filename, @"\.xlsx?$", string.Empty)].getValue(line, column);
         }
 
     }

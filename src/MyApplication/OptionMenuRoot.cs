@@ -592,7 +592,7 @@ namespace MyApplication {
             animator_.Play( guide_out == false ?  "OptionMenuOutLeft" : "OptionMenuOut" );
             yield return new WaitForSecondsRealtime(0.2f);
             yield return new WaitForEndOfFrame();
-            while( animator_.GetCurrentAnimatorStateInfo(0).normalizedTime <= animator_.GetCurrentAnimatorStateInfo(0).length ) {
+            while( animator_.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f ) {
                 yield return null;
             }
             ChangeTab(index);
