@@ -108,6 +108,16 @@ public class SaveLoadTests
     }
 
     [Fact]
+    public void BackFromBattleReturnsToTheTitle()
+    {
+        var player = StartScenario(NewHome());
+        TransitionManager.Instance.RequestBackFromBattleScene();
+        player.Wait(2);
+        Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Contains("bgm: Reencarnacao_ inst", player.Screen());
+    }
+
+    [Fact]
     public void QuickLoadWithoutAQuickSaveSaysSoAfterASlotSave()
     {
         var player = StartScenario(NewHome());
@@ -128,7 +138,8 @@ public class SaveLoadTests
     }
 }
 
-// The save stream itself: one serializer saves, loads its bytes back and saves again.
+// The save stream itself: one serializer saves, loads its bytes back and saves again; a slot
+// save stream begins with the current version.
 public class BinarySerializerTests
 {
     [Fact]
@@ -149,5 +160,22 @@ public class BinarySerializerTests
         se.Serialize(ref text);
         Assert.Equal(6, se.VersionCode);
         Assert.Equal("second", text);
+    }
+
+    [Fact]
+    public void BeginSaveStartsAStreamWithTheCurrentVersion()
+    {
+        var save = new EventScriptSaveData();
+        save.BeginSave(3);
+        string name = "savetest";
+        save.Serialize(ref name);
+
+        var load = new BinarySerializer();
+        load.SetBytes(save.GetBytes());
+        load.BeginLoadFromMemory();
+        string read = "";
+        load.Serialize(ref read);
+        Assert.Equal(EventScriptSaveData.CURRENT_VERSION, load.VersionCode);
+        Assert.Equal("savetest", read);
     }
 }
