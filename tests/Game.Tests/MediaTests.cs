@@ -75,7 +75,7 @@ public class MediaTests
         screen = Next(player, 2);
         Assert.Contains("image ScriptImage_0: garden", screen);
         Assert.DoesNotContain(screen, l => l.StartsWith("image ScriptImage_-1") || l.StartsWith("image CharaBody") || l.StartsWith("effect") || l == "quake");
-        Assert.Contains("bgm: m3", screen);
+        Assert.Contains("bgm: Reencarnacao_ inst", screen);
 
         screen = Next(player, 1);
         Assert.Contains("movie: mov_sample.mp4", screen);

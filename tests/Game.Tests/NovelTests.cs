@@ -10,6 +10,7 @@ using static PlayerRun;
 // New game from the main story's title: the novel scene plays the first scenario's text, a
 // macro, a call, flags, a choice, an [if] on the chosen flag and a jump to another file, whose end
 // goes back to the title. Choices, also after the pause menu has closed, with the keys alone.
+// A macro's bare arguments at each call, brackets in a quoted value, a jump to the first line.
 [Collection("Player")]
 public class NovelTests
 {
@@ -66,6 +67,25 @@ public class NovelTests
         Assert.Contains("text Text: The end.", player.Screen());
         Steps(player, "Square", "Down");
         Assert.Contains("selected: Item0", player.Screen());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void MacroFlagsQuotedBracketsAndAJumpToTheFirstLine()
+    {
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "novel-" + Guid.NewGuid()));
+        var player = ToTitle(new GamePlayer());
+        TransitionManager.Instance.RequestNovelScene("parsetest");
+        player.Wait(4);
+        Assert.Contains("text Text: Smiling.", player.Screen());
+        player.Step("Submit");
+        Assert.Contains("text Text: Frowning.", player.Screen());
+        player.Step("Submit");
+        Assert.Contains("text Text: A [quoted] word", player.Screen());
+        player.Step("Submit");
+        Assert.Contains("text Text: Smiling.", player.Screen());
+        Steps(player, "Submit", "Submit", "Submit");
+        Assert.Contains("text Text: Round 2.", player.Screen());
         Assert.Empty(Engine.Errors);
     }
 }

@@ -1088,8 +1088,7 @@ public class EventScriptParser : MonoBehaviour
 			}
 			
 			/// <summary>
-			/// Expands the macro body into its own command queue. Bare arguments without = are set
-			/// to 1 as mp.&lt;name&gt; flags, after all earlier mp. entries are cleared.
+			/// Expands the macro body into its own command queue.
 			/// </summary>
 			public override void preload(EventScriptParser script)
 			{
@@ -1102,39 +1101,6 @@ public class EventScriptParser : MonoBehaviour
 				{
 					return;
 				}
-
-				var params_ = getParamArray(this.orig_str, true);
-
-				List<string> removing_key_list = new List<string>();
-				foreach(var kv in script.value_list)
-				{
-					if(kv.Key.IndexOf("mp.") == 0)
-					{
-						removing_key_list.Add(kv.Key);
-					}
-				}
-				
-				foreach(var key in removing_key_list)
-				{
-					script.value_list.Remove(key);
-				}
-
-				foreach(var p in params_)
-				{
-					int index = p.IndexOf("=");
-					if(index == -1)
-					{
-						if(script.value_list.ContainsKey("mp."+p))
-						{
-							script.value_list["mp."+p] = 1;
-						}
-						else
-						{
-							script.value_list.Add("mp."+p, 1);
-						}
-					}
-				}
-
 				
 				var macro_lines = macro_str.Split('\n');
 				
@@ -1198,6 +1164,46 @@ public class EventScriptParser : MonoBehaviour
 				}
 			}
 
+			/// <summary>
+			/// Sets the bare arguments without = to 1 as mp.&lt;name&gt; flags, after all earlier mp.
+			/// entries are cleared. It runs as the macro runs, not when it is read ahead, so a later
+			/// call does not change the flags an earlier one sees.
+			/// </summary>
+			private void SetArgFlags(EventScriptParser script)
+			{
+				var params_ = getParamArray(this.orig_str, true);
+
+				List<string> removing_key_list = new List<string>();
+				foreach(var kv in script.value_list)
+				{
+					if(kv.Key.IndexOf("mp.") == 0)
+					{
+						removing_key_list.Add(kv.Key);
+					}
+				}
+				
+				foreach(var key in removing_key_list)
+				{
+					script.value_list.Remove(key);
+				}
+
+				foreach(var p in params_)
+				{
+					int index = p.IndexOf("=");
+					if(index == -1)
+					{
+						if(script.value_list.ContainsKey("mp."+p))
+						{
+							script.value_list["mp."+p] = 1;
+						}
+						else
+						{
+							script.value_list.Add("mp."+p, 1);
+						}
+					}
+				}
+			}
+
 			public override void release(EventScriptParser script)
 			{
 				foreach(var command in command_list.ToArray())
@@ -1214,6 +1220,7 @@ public class EventScriptParser : MonoBehaviour
 				{
 					preload(script);
 				}
+				SetArgFlags(script);
 
 				foreach(var command in command_list.ToArray())
 				{
@@ -1243,6 +1250,7 @@ public class EventScriptParser : MonoBehaviour
 				{
 					preload(script);
 				}
+				SetArgFlags(script);
 
 				foreach(var command in command_list.ToArray())
 				{
@@ -1968,7 +1976,7 @@ public class EventScriptParser : MonoBehaviour
 
 			public override void exec_on_skip(EventScriptParser script)
 			{
-				script.reserved_bg_image = storage;
+				script.reserved_bg_image = visible ? storage : string.Empty;
 			}
 		}
 		
@@ -2101,19 +2109,18 @@ public class EventScriptParser : MonoBehaviour
 					try 
 					{
 						// Color is read as hex RRGGBB, e.g. "0xff8000" gives r=1, g≈0.5, b=0. On a
-						// parse error set_color stays true, so the color stays at its zero
-						// default.
+						// parse error set_color stays false, so the current color is kept.
 						int number = System.Convert.ToInt32(color_str, 16);
 						color.r = (float)((number >> 16) & 0xFF) / 255.0f; 
 						color.g = (float)((number >> 8) & 0xFF) / 255.0f; 
 						color.b = (float)(number & 0xFF) / 255.0f; 
 						color.a = 1.0f; 
+						set_color = true;
 					}
 					catch(System.FormatException)
 					{
 						Debug.Log("parse error : " + color_str);
 					}
-					set_color = true;
 				}
 
 				italic = getParam(str, "italic", true);
@@ -2219,7 +2226,7 @@ public class EventScriptParser : MonoBehaviour
 
 			public FadeinBGMCommand(string str) 
 			{
-				storage = BGMLabel.GetLabel(getParam(str, "storage", true));
+				storage = BGMLabel.GetLabel(getParam(str, "storage", false));
 				getParamInt(ref time, str, "time");
 				getParamInt(ref volume, str, "volume");
 			}
@@ -2247,7 +2254,7 @@ public class EventScriptParser : MonoBehaviour
 			
 			public XchgBGMCommand(string str) 
 			{
-				storage = BGMLabel.GetLabel(getParam(str, "storage", true));
+				storage = BGMLabel.GetLabel(getParam(str, "storage", false));
 				getParamInt(ref time, str, "time");
 				getParamInt(ref volume, str, "volume");
 				getParamInt(ref overlap, str, "overlap");
@@ -3135,7 +3142,7 @@ public class EventScriptParser : MonoBehaviour
 		private List<int> jump_return_target_stack = new List<int>();
 		private Dictionary<string, int> jump_target_list = new Dictionary<string, int>();
 
-		public int jump_reserved_line_index = 0;
+		public int jump_reserved_line_index = -1;
 		
 		CharacterLayersManager chara_layers = new CharacterLayersManager();
 
@@ -3490,13 +3497,12 @@ public class EventScriptParser : MonoBehaviour
 
 			if(serializer.IsLoad)
 			{
+				// Restores the reader position to the saved tag before variables are read
+				// back.
+				JumpScript(string.Empty, current_tag, true);
 				for(int i=0;i<size;i++)
 				{
 					string key = string.Empty;
-
-					// Restores the reader position to the saved tag before variables are read
-					// back.
-					JumpScript(string.Empty, current_tag, true);
 
 					int value = 0;
 					serializer.Serialize(ref key);
@@ -3912,10 +3918,10 @@ public class EventScriptParser : MonoBehaviour
 			string[] bracket_split_str = line_for_params.Split('[',']');
 			
 			bool is_command = true;
-			foreach(var raw_command in bracket_split_str)
+			foreach(var raw_str in bracket_split_str)
 			{
-				raw_command.Replace("@r", "]");
-				raw_command.Replace("@l", "[");
+				var raw_command = raw_str.Replace("@r", "]");
+				raw_command = raw_command.Replace("@l", "[");
 				is_command = !is_command;
 				
 				// Empty pieces still flip is_command, which keeps the text/command alternation
@@ -4361,11 +4367,10 @@ public class EventScriptParser : MonoBehaviour
 			
 			while(true)
 			{
-				// A positive reserved index rewinds the reader to the start of the script and
-				// skips that many lines, so a jump re-parses from the label line. Zero means no
-				// jump is pending, so a label on the very first line (index 0) never triggers a
-				// rewind here.
-				if(jump_reserved_line_index > 0)
+				// A reserved index rewinds the reader to the start of the script and skips that
+				// many lines, so a jump re-parses from the label line. -1 means no jump is
+				// pending.
+				if(jump_reserved_line_index != -1)
 				{
 					script_reader_.reading_line_number = 0;
 					script_reader_.string_reader = new StringReader(active_event_script.text);
@@ -4375,7 +4380,7 @@ public class EventScriptParser : MonoBehaviour
 						script_reader_.string_reader.ReadLine();
 						script_reader_.reading_line_number ++;
 					}
-					jump_reserved_line_index = 0;
+					jump_reserved_line_index = -1;
 				}
 				
 				if(chapter_skip_flag_)
