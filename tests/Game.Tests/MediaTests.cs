@@ -4,11 +4,13 @@ using System.IO;
 using MyApplication;
 using Player;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static PlayerRun;
 
 // A scenario's pictures and sound played in the Player: background layers and transitions,
-// characters, the face in the window, music, sounds, voices, quake, petals, a movie, loadscene.
+// characters, the face in the window, music, sounds, voices, quake, petals, a movie, loadscene;
+// characters at the centre, a motion started again, erasing by names and a layer's gamma.
 [Collection("Player")]
 public class MediaTests
 {
@@ -81,6 +83,35 @@ public class MediaTests
         Assert.Contains("movie: mov_sample.mp4", screen);
         for (int i = 0; i < 4 && Engine.ActiveScene == "NovelScene"; i++) Next(player, 2);
         Assert.Equal("TitleMenuScene", Engine.ActiveScene);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static float X(string layer) { return ((RectTransform)ForeLayer(layer)).anchoredPosition.x; }
+
+    [Fact]
+    public void CharactersAtTheCentreARestartedMotionErasingByNamesAndGammaSetAgain()
+    {
+        var player = StartScenario("chartest", NewHome());
+        Next(player, 2);
+        Assert.True(X("CharaBody_ren") < X("CharaBody_mia"));
+
+        Next(player, 0.8f);
+        float before = X("CharaBody_mia");
+        Next(player, 0.1f);
+        Assert.True(X("CharaBody_mia") < before);
+        player.Wait(2);
+
+        Next(player, 1.5f);
+        Assert.DoesNotContain("image CharaBody_mia: mia_a01", Next(player, 1.5f));
+
+        for (int i = 0; i < 3; i++) Next(player, 1.5f);
+        var image = ForeLayer("ScriptImage_0").GetComponent<Image>();
+        var shader = image.GetComponent<GammaShader>();
+        Assert.True(shader.enabled);
+        Assert.Same(image.material, shader.mat);
+        Assert.Equal(new Vector3(1, 0.5f, 1), shader.gamma);
+        Next(player, 1.5f);
+        Assert.Equal(new Vector3(1, 1, 0.5f), shader.gamma);
         Assert.Empty(Engine.Errors);
     }
 

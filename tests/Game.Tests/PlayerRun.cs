@@ -17,4 +17,10 @@ static class PlayerRun
     {
         foreach (var s in steps) player.Step(s);
     }
+
+    /// <summary>The picture layer of that name on the novel scene's fore page, or null.</summary>
+    public static Transform ForeLayer(string name)
+    {
+        return GameObject.Find("NovelSceneRoot").GetComponent<NovelPageManager>().GetForePage().transform.Find(name);
+    }
 }

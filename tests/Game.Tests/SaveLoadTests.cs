@@ -47,6 +47,7 @@ public class SaveLoadTests
         Assert.Contains("bgm: M-1", player.Screen());
         Assert.Contains("image ScriptImage_-1: room_day", player.Screen());
         Assert.Contains("image CharaBody_mia: mia_a01", player.Screen());
+        Assert.Equal(new Vector3(0.5f, 1, 1), ForeLayer("ScriptImage_0").GetComponent<GammaShader>().gamma);
     }
 
     [Fact]

@@ -369,12 +369,17 @@ namespace MyApplication.Event
 				// 奇数人なら中央に表示
 				// 偶数人なら中央手前に表示
 				var disp_chars = getDispChars();
-				// Half the count plus 0.6 when the character already sits in the left half lands
-				// it just past the middle after renumbering, instead of tying with the middle one.
+				// Half the count, plus 0.6 when the character already sits in the left half and
+				// minus 0.4 otherwise, sorts it between two others, so after renumbering it takes
+				// the middle slot (the left one of the two for an even count) instead of tying.
 				idx = disp_chars.Count / 2f;
 				if ( 1.0f <= posorder && posorder <= disp_chars.Count / 2f )
 				{
 					idx += 0.6f;
+				}
+				else
+				{
+					idx -= 0.4f;
 				}
 			}
 			else if (pos == "right" || pos == string.Empty)

@@ -517,15 +517,14 @@ namespace MyApplication.Event
 
                 if (erase_chara == null)
                 {
-                    // Returns instead of skipping, so later names in the list are not erased and
-                    // no cross-fade is requested.
-                    return;
+                    // An unknown name is skipped, and the later names are still erased.
+                    continue;
                 }
 
                 if (erase_chara.LayerID == -1)
                 {
                     // 非表示中のキャラを非表示にする場合
-                    return;
+                    continue;
                 }
 
                 string chara_name = erase_chara.Name;
@@ -698,7 +697,7 @@ namespace MyApplication.Event
             {
                 return;
             }
-            chara_data.startMotion(motion, motion_data_list, (float)aligntime_ / 1000f, alignaccel_);
+            chara_data.startMotion(motion, motion_data_list, aligntime_, alignaccel_);
         }
 
 
@@ -795,6 +794,10 @@ namespace MyApplication.Event
         internal void PopUp(string name)
         {
             CharData chara_data = chara_datas.getCharData(name);
+            if (chara_data == null || chara_data.LayerID == -1)
+            {
+                return;
+            }
 
             // Tints only the back page, so the change appears after the next page transition.
             images_rewrite(chara_data, false, false, false, false, Color.white);
@@ -813,6 +816,10 @@ namespace MyApplication.Event
         internal void PopDown(string name)
         {
             CharData chara_data = chara_datas.getCharData(name);
+            if (chara_data == null || chara_data.LayerID == -1)
+            {
+                return;
+            }
             images_rewrite(chara_data, false, false, false, false, popdowncolor);
         }
 

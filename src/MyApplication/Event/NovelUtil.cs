@@ -248,7 +248,7 @@ namespace MyApplication.Event
             {
                 page_object = page_manager.GetForePage();
             }
-            string objname = "ScriptImage" + layer;
+            string objname = "ScriptImage_" + layer;
             Transform lt = page_object.transform.Find(objname);
             if (lt)
             {
@@ -315,6 +315,10 @@ namespace MyApplication.Event
                     {
                         serialized_is_grayscale = true;
                     }
+                    if (t.GetComponent<GammaShader>() && t.GetComponent<GammaShader>().enabled)
+                    {
+                        serialized_gamma = t.GetComponent<GammaShader>().gamma;
+                    }
                 }
 
                 serializer.Serialize(ref storage);
@@ -335,7 +339,9 @@ namespace MyApplication.Event
                 {
                     // A negative saved x scale is restored as a left-right flip.
                     NovelUtil.StillDispSub(storage, serialized_layer.ToString(), is_fore ? "fore" : "back", serialized_prefix, serialized_is_fgimg, serialized_anchorPos, false, (serialized_scale.x < 0));
-                    NovelUtil.StillSetColor(serialized_layer.ToString(), is_fore ? "fore" : "back", serialized_prefix, true, new Color(serialized_color.x, serialized_color.y, serialized_color.z), serialized_gamma, serialized_is_grayscale);
+                    // Unit gamma is passed as null, so a layer saved with the default material
+                    // keeps it.
+                    NovelUtil.StillSetColor(serialized_layer.ToString(), is_fore ? "fore" : "back", serialized_prefix, true, new Color(serialized_color.x, serialized_color.y, serialized_color.z), serialized_gamma != Vector3.one ? serialized_gamma : (Vector3?)null, serialized_is_grayscale);
                 }
             }
         }
@@ -395,21 +401,30 @@ namespace MyApplication.Event
                         // The material is copied so each layer's gamma can change without
                         // affecting others that share the source material.
                         charObject.GetComponent<Image>().material = new Material(SingletonMonoBehaviour<UserData>.Instance.GetComponent<MaterialManager>().GetMaterial(shader_name_list[(int)shader_type]));
-                        // Gamma is only set when the GammaShader component is first added; an
-                        // existing component keeps its previous gamma.
+                        // A GammaShader left disabled by the default shader is enabled again and
+                        // bound to the new material, and the copy it held before is released.
                         if (!charObject.GetComponent<GammaShader>())
                         {
                             charObject.AddComponent<GammaShader>();
-                            charObject.GetComponent<GammaShader>().SetMaterial(charObject.GetComponent<Image>().material);
-                            if (gamma != null)
-                            {
-                                charObject.GetComponent<GammaShader>().gamma = (Vector3)gamma;
-                            }
-                            else
-                            {
-                                charObject.GetComponent<GammaShader>().gamma = Vector3.one;
-                            }
                         }
+                        else
+                        {
+                            UnityEngine.Object.Destroy(charObject.GetComponent<GammaShader>().mat);
+                        }
+                        charObject.GetComponent<GammaShader>().enabled = true;
+                        charObject.GetComponent<GammaShader>().SetMaterial(charObject.GetComponent<Image>().material);
+                    }
+                }
+                // Gamma is set on every call, also when the material is kept.
+                if (shader_type != ShaderType.DEFAULT)
+                {
+                    if (gamma != null)
+                    {
+                        charObject.GetComponent<GammaShader>().gamma = (Vector3)gamma;
+                    }
+                    else
+                    {
+                        charObject.GetComponent<GammaShader>().gamma = Vector3.one;
                     }
                 }
             }
