@@ -15,7 +15,6 @@ public class TextPut : UIBehaviour, IMeshModifier
 	static	public	float		PUT_INTERVAL = 0.031f;
 	private	const	float		FADE_TEXT_NUM = 5;
 	private	bool		need_update = false;
-	private	bool		need_clear = false;
 
 	private	List<UIVertex>			stream					= new List<UIVertex>();
 	private	Dictionary<int, float>	timer_delay_data		= new Dictionary<int, float>();
@@ -53,12 +52,6 @@ public class TextPut : UIBehaviour, IMeshModifier
 		timer = Mathf.Min( GetMaxTime(), timer );
 		GetComponent<Text>().SetAllDirty();
 
-		// Clearing runs before regeneration because OnSetText empties the timing and style tables
-		// that GenerateNewText reads.
-		if( need_clear ) {
-			OnSetText();
-			need_clear = false;
-		}
 		if( need_update ) {
 			GenerateNewText();
 			need_update = false;

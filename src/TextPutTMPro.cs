@@ -289,26 +289,11 @@ public class TextPutTMPro : UIBehaviour
             }
 		}
 
-        var order = 0;
-        foreach (var tag in tags)
-        {
-            if (tag.Key > order)
-            {
-                order = tag.Key;
-            }
-        }
-
         // Highest key first: the closes, the latest style first, then the reopens, the earliest
         // first.
-        for (int i = order; i >= -order; i--)
+        foreach (var tag in tags.OrderByDescending(pair => pair.Key))
         {
-            foreach (var tag in tags)
-            {
-                if (tag.Key == i)
-                {
-                    tag_list[index] += tag.Value;
-                }
-            }
+            tag_list[index] += tag.Value;
         }
     }
 
