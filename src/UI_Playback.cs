@@ -30,11 +30,11 @@ public class UI_Playback : ButtonGroup {
         button_fast = transform.Find("ButtonFast").gameObject;
 
         // REIN系列以外ならVoiceボタンを非表示にする
-        GameObject obj = transform.Find("ButtonVoice").gameObject;
-        obj.GetComponent<MyButton>().SetClickSEEnabled(false);
+        GameObject button_voice = transform.Find("ButtonVoice").gameObject;
+        button_voice.GetComponent<MyButton>().SetClickSEEnabled(false);
         if (MyApplication.Event.NovelUtil.get_scenario_type() != MyApplication.Event.NovelUtil.ScenarioTypeID.REIN)
         {
-            obj.SetActive(false);
+            button_voice.SetActive(false);
         }
 
         if (defs.ENABLE_BACK_SKIP == false)
@@ -112,8 +112,7 @@ public class UI_Playback : ButtonGroup {
             return;
         }
 
-        GameObject obj = button.GetObject();
-        clicked_object = obj;
+        clicked_object = button.GetObject();
     }
 
     internal GameObject GetClickedObject()
