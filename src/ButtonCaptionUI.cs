@@ -65,70 +65,70 @@ public class ButtonCaptionUI : MonoBehaviour
     }
     public GameObject AddCaption(ButtonType button_type, string message, float offset=0.0f)
     {
-        GameObject tmp_obj = Resources.Load("ButtonCaption/Caption") as GameObject;
-        GameObject obj = Instantiate(tmp_obj);
+        GameObject prefab = Resources.Load("ButtonCaption/Caption") as GameObject;
+        GameObject obj = Instantiate(prefab);
         obj.transform.SetParent(transform);
         obj.transform.localScale = Vector3.one;
         obj.transform.SetLocalPositionY(0);
 
-        TextMeshProUGUI temp = obj.transform.Find("Text").GetComponent<TextMeshProUGUI>();
-        temp.text = message;
+        TextMeshProUGUI text = obj.transform.Find("Text").GetComponent<TextMeshProUGUI>();
+        text.text = message;
 
         float button_x_rate = 1.0f;
         float text_move_rate = 1.0f;
-        string method_name = string.Empty;
+        string sprite_name = string.Empty;
         switch(button_type) {
         case ButtonType.DECIDE:
         	// With the swap flag set, the cross icon shows for decide and the circle for cancel.
-        	method_name = SingletonMonoBehaviour<MyApplication.UserData>.Instance.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN)? button_cross: button_o;
+        	sprite_name = SingletonMonoBehaviour<MyApplication.UserData>.Instance.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN)? button_cross: button_o;
             break;
         case ButtonType.CANCEL:
-        	method_name = SingletonMonoBehaviour<MyApplication.UserData>.Instance.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN)? button_o    : button_cross;
+        	sprite_name = SingletonMonoBehaviour<MyApplication.UserData>.Instance.GetFlag(MyApplication.UserData.Flags.SWAP_DECIDE_BUTTON_FOR_EN)? button_o    : button_cross;
             break;
         case ButtonType.ARROW:
-            method_name = button_arrow;
+            sprite_name = button_arrow;
             break;
         case ButtonType.ARROW_LR:
-            method_name = button_arrow_lr;
+            sprite_name = button_arrow_lr;
             break;
         case ButtonType.ARROW_UD:
-            method_name = button_arrow_ud;
+            sprite_name = button_arrow_ud;
             break;
         case ButtonType.JOYSTICK_L:
-            method_name = button_joy_l;
+            sprite_name = button_joy_l;
             break;
         case ButtonType.SQUARE:
-            method_name = button_squ;
+            sprite_name = button_squ;
             break;
         case ButtonType.TRIANGLE:
-            method_name = button_tri;
+            sprite_name = button_tri;
             break;
         case ButtonType.LYRICS:
-            method_name = button_con;
+            sprite_name = button_con;
             break;
         case ButtonType.L:
-            method_name = button_l;
+            sprite_name = button_l;
             // The L/R icons are 25% wider, and their text is pushed right by 10% of the scaled
             // width to clear them.
             button_x_rate = 1.25f;
             text_move_rate = 1.1f;
             break;
         case ButtonType.R:
-            method_name = button_r;
+            sprite_name = button_r;
             button_x_rate = 1.25f;
             text_move_rate = 1.1f;
             break;
         }
 
-        Sprite button_sprite = Resources.Load<Sprite>("ButtonCaption/" + method_name);
+        Sprite button_sprite = Resources.Load<Sprite>("ButtonCaption/" + sprite_name);
         obj.GetComponentInChildren<Image>().sprite = button_sprite;
 
         //アイコンサイズにボタンをリサイズ
-        Vector2 tmp_size = obj.GetComponentInChildren<Image>().rectTransform.sizeDelta * button_x_rate;
-        temp.rectTransform.SetLocalPositionX(temp.rectTransform.localPosition.x + tmp_size.x * (text_move_rate - 1));
+        Vector2 icon_size = obj.GetComponentInChildren<Image>().rectTransform.sizeDelta * button_x_rate;
+        text.rectTransform.SetLocalPositionX(text.rectTransform.localPosition.x + icon_size.x * (text_move_rate - 1));
         // The height follows the sprite's aspect ratio, so only the width is scaled.
-        tmp_size.y = button_sprite.rect.height / button_sprite.rect.width * tmp_size.x;
-        obj.GetComponentInChildren<Image>().rectTransform.sizeDelta = tmp_size;
+        icon_size.y = button_sprite.rect.height / button_sprite.rect.width * icon_size.x;
+        obj.GetComponentInChildren<Image>().rectTransform.sizeDelta = icon_size;
 
         caption_obj_list.Add(obj);
         obj.GetComponentInChildren<MyButton>().SetOnClickCallback(delegate{ OnClick(button_type);});
