@@ -31,11 +31,11 @@ public class CsvParser
 				rep = ! rep;
 				line += splited [i];
 			}
-			string[] splited2 = line.Split (',');
-			for(int i = 0; i < splited2.Length; i++) {
-				splited2[i] = splited2[i] .Replace("[cmm]", ",");
+			string[] fields = line.Split (',');
+			for(int i = 0; i < fields.Length; i++) {
+				fields[i] = fields[i] .Replace("[cmm]", ",");
 			}
-			csv_data.Add (splited2);
+			csv_data.Add (fields);
 		}
 	}
 
