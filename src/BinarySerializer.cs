@@ -194,7 +194,7 @@ public class BinarySerializer
             Debug.Log("bytes.Length = " + bytes.Length);
             // BlockCopy offsets are in bytes, so read_byte_index is a byte position and the count
             // is 4 * count.
-            System.Buffer.BlockCopy(read_bytes, (int)read_byte_index, ar, 0, bytes.Length);
+            System.Buffer.BlockCopy(read_bytes, read_byte_index, ar, 0, bytes.Length);
             read_byte_index += bytes.Length;
 
             value.Clear();
