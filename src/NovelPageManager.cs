@@ -174,9 +174,9 @@ public class NovelPageManager : MonoBehaviour
             float image_height = render_fore_image.GetComponent<RectTransform>().rect.height;
             float benchmark_width = render_fore_image.GetComponent<RectTransform>().rect.width;
     //    窓仕様  
-        float image_width = benchmark_width * 1080f / 1920f;
+        float image_height_by_width = benchmark_width * 1080f / 1920f;
             // The horizontal travel is the full width.
-            float image_height_by_width = benchmark_width;
+            float image_width = benchmark_width;
             float normalized = trans_timer / trans_duration;
 
             Vector2 render_fore_pos = render_fore_image.GetComponent<RectTransform>().anchoredPosition;
@@ -185,22 +185,22 @@ public class NovelPageManager : MonoBehaviour
             switch(scroll_dir)
             {
                 case Direction.Upper:
-                    render_fore_pos.y = -image_width * normalized - image_height / 2.0f;
+                    render_fore_pos.y = -image_height_by_width * normalized - image_height / 2.0f;
                     // The incoming image starts one travel length above and ends at rest. The ±1
                     // overlaps the two images by a unit so no seam shows between them.
-                    render_back_pos.y = image_width - image_width * normalized - image_height / 2.0f - 1;
+                    render_back_pos.y = image_height_by_width - image_height_by_width * normalized - image_height / 2.0f - 1;
                     break;
                 case Direction.Down:
-                    render_fore_pos.y = image_width * normalized - image_height / 2.0f;
-                    render_back_pos.y = -image_width + image_width * normalized - image_height / 2.0f + 1;
+                    render_fore_pos.y = image_height_by_width * normalized - image_height / 2.0f;
+                    render_back_pos.y = -image_height_by_width + image_height_by_width * normalized - image_height / 2.0f + 1;
                     break;
                 case Direction.Right:
-                    render_fore_pos.x = image_height_by_width * normalized;
-                    render_back_pos.x = -image_height_by_width + image_height_by_width * normalized + 1;
+                    render_fore_pos.x = image_width * normalized;
+                    render_back_pos.x = -image_width + image_width * normalized + 1;
                     break;
                 case Direction.Left:
-                    render_fore_pos.x = -image_height_by_width * normalized;
-                    render_back_pos.x = image_height_by_width - image_height_by_width * normalized - 1;
+                    render_fore_pos.x = -image_width * normalized;
+                    render_back_pos.x = image_width - image_width * normalized - 1;
                     break;
             }
 
