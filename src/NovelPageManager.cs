@@ -263,13 +263,13 @@ public class NovelPageManager : MonoBehaviour
         {
             // Each copy keeps the source name and is put on layer 5. Local position,
             // anchoredPosition and scale are copied from the source.
-            var source_object = Object.Instantiate(forePage.transform.GetChild(i).gameObject, backPage.transform);
+            var copy_object = Object.Instantiate(forePage.transform.GetChild(i).gameObject, backPage.transform);
             Transform source_trans = forePage.transform.GetChild(i);
-            source_object.name = forePage.transform.GetChild(i).gameObject.name;
-            source_object.layer = 5;
-            source_object.transform.localPosition = source_trans.transform.localPosition;
-            source_object.GetComponent<RectTransform>().anchoredPosition = source_trans.GetComponent<RectTransform>().anchoredPosition;
-            source_object.transform.localScale = source_trans.transform.localScale;
+            copy_object.name = forePage.transform.GetChild(i).gameObject.name;
+            copy_object.layer = 5;
+            copy_object.transform.localPosition = source_trans.transform.localPosition;
+            copy_object.GetComponent<RectTransform>().anchoredPosition = source_trans.GetComponent<RectTransform>().anchoredPosition;
+            copy_object.transform.localScale = source_trans.transform.localScale;
         }
     }
 
