@@ -84,7 +84,6 @@ public class NovelPageManager : MonoBehaviour
     void Update_Trans()
     {
         GameObject render_fore_image = (page00obj == forePage) ? page00renderImage : page01renderImage;
-        GameObject render_back_image = (page00obj == forePage) ? page01renderImage : page00renderImage;
         // At high time scales, such as fast-forward, a transition shorter than 0.15 s is driven by
         // unscaled time. Scaled time could finish it in a single frame.
         if (trans_duration < 0.15f && Time.timeScale > 5.0f)
@@ -253,7 +252,6 @@ public class NovelPageManager : MonoBehaviour
     {
         for (int i = 0; i < backPage.transform.childCount; ++i)
         {
-            Image dest_image = backPage.transform.GetChild(i).gameObject.GetComponent<Image>();
             Object.Destroy(backPage.transform.GetChild(i).gameObject);
         }
         // The old copies leave the page now, so a lookup by name in this frame finds the new ones.
