@@ -164,7 +164,6 @@ public class CommonMesWin : TweenDispControl
 
     public void textput_set_end()
     {
-        int cnt = text.GetComponent<TextMeshProUGUI>().text.Length;
         text.GetComponent<TextPutTMPro>().SetTimerEnd();
     }
 
@@ -176,7 +175,6 @@ public class CommonMesWin : TweenDispControl
 
     public bool is_textput_end()
     {
-        int cnt = text.GetComponent<TextMeshProUGUI>().text.Length;
         return text.GetComponent<TextPutTMPro>().IsTextPutEnd();
     }
 
@@ -262,9 +260,7 @@ public class CommonMesWin : TweenDispControl
         GameObject go = Instantiate(ruby_text);
         go.transform.SetParent(ruby.transform);
         go.transform.localScale = Vector3.one;
-        Vector2 pos = go.transform.localPosition;
 
-        TextMeshProUGUI text_mt = text.GetComponent<TextMeshProUGUI>();
         text.GetComponent<TextPutTMPro>().AddRubyPositionCallBack(index, go.GetComponent<TextMeshProUGUI>());
 
         go.GetComponent<TextMeshProUGUI>().text = str;
