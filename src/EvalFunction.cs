@@ -110,7 +110,6 @@ class EvalFunction
         {
             List<OperatorInfo> operators_info_list = FindOperators(exp, "||", "&&");
             bool value = EvalBoolean(exp.Substring(0, operators_info_list[0].StartIndex), ref value_list);
-            int last_index = operators_info_list[0].EndIndex;
             foreach (var info in operators_info_list)
             {
                 if (info.operator_str == "||")
