@@ -200,7 +200,7 @@ public class TextPutTMPro : UIBehaviour
 	/// </summary>
 	void AddCloseTag(int index, ref Dictionary<int, string> tag_list, bool force_close)
 	{
-		int i_index = -1;
+		int italic_index = -1;
 		int fontsize_index = -1;
 		int color_index = -1;
 
@@ -211,11 +211,11 @@ public class TextPutTMPro : UIBehaviour
 			{
 				if (info.Value)
 				{
-					i_index = info.Key;
+					italic_index = info.Key;
 				}
 				else
 				{
-					i_index = -1;
+					italic_index = -1;
 				}
 			}
 		}
@@ -246,16 +246,16 @@ public class TextPutTMPro : UIBehaviour
         // -(start+1)*10 plus a slot, so they never meet a closer. E.g. italic from 4 closes with
         // key 502 and reopens with -50.
         var tags = new Dictionary<int, string>();
-		if (i_index >= 0)
+		if (italic_index >= 0)
 		{
-			tags.Add((i_index + 1) * 100 + 2, "</I>");
+			tags.Add((italic_index + 1) * 100 + 2, "</I>");
 
             if (!force_close)
             {
                 // Italic is reopened unless index itself turns it off.
                 if (!italic_info.ContainsKey(index) || italic_info[index])
                 {
-                    tags.Add(-(i_index+1)*10, "<I>");
+                    tags.Add(-(italic_index+1)*10, "<I>");
                 }
             }
 
@@ -362,7 +362,7 @@ public class TextPutTMPro : UIBehaviour
         }
         AddCloseTag(original_message.Length, ref tag_list, true);
 
-        var tmp_tag_list = new Dictionary<int, string>();
+        var sorted_tag_list = new Dictionary<int, string>();
         int diff = 0;
         {
             int index = 0;
@@ -379,14 +379,14 @@ public class TextPutTMPro : UIBehaviour
                 {
                     if (tag.Key == i)
                     {
-                        tmp_tag_list.Add(tag.Key, tag.Value);
+                        sorted_tag_list.Add(tag.Key, tag.Value);
                     }
                 }
             }
         }
         // Tags go in by ascending position, so diff, the characters already inserted, shifts each
         // later one. E.g. "<I>" at 2 moves a tag at 5 to 8.
-        foreach (var tag in tmp_tag_list)
+        foreach (var tag in sorted_tag_list)
         {
             text = text.Insert(tag.Key + diff, tag.Value);
             diff += tag.Value.Length;
@@ -587,12 +587,12 @@ public class TextPutTMPro : UIBehaviour
 				{
 					ratio = -0.5f;
 				}
-				var offset_vec = (GetComponent<TMPro.TextMeshProUGUI>().fontSize) * ratio;
+				var offset_y = (GetComponent<TMPro.TextMeshProUGUI>().fontSize) * ratio;
 
 				// Midpoint of vertices 0 and 3 gives the glyph's horizontal centre; y is then
 				// replaced.
 				var position = (vertices[vAddr] + vertices[vAddr + 3]) / 2;
-				position.y = _characterInfo[i].baseLine + offset_vec;
+				position.y = _characterInfo[i].baseLine + offset_y;
 				// The ruby gets the same colour, so it fades with its base character.
 				ruby_position_callback[i](position, color);
 			}
