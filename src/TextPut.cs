@@ -213,9 +213,9 @@ public class TextPut : UIBehaviour, IMeshModifier
 			count += value_pair.Value.Length;
 		}
 
-		var is_last_line = new Dictionary<int, int>();
+		var inserted_breaks = new Dictionary<int, int>();
 		if( UserData.Instance.GetFlag( UserData.Flags.LANG_JP ) ) {
-			message = GetComponent<HyphenationJpn>().GetFormatedText( message, ref is_last_line );
+			message = GetComponent<HyphenationJpn>().GetFormatedText( message, ref inserted_breaks );
 		}
 
 		// Delays recorded against untagged positions are moved to positions in the formatted text
@@ -229,7 +229,7 @@ public class TextPut : UIBehaviour, IMeshModifier
 					index += value.Value.Length;
 				}
 			}
-			foreach( var value in is_last_line ) {
+			foreach( var value in inserted_breaks ) {
 				if( value.Key < target_key ) {
 					index += value.Value;
 				}
