@@ -320,20 +320,20 @@ namespace MyApplication{
 
         private void RefreshTexture() {
 
-            int index1 = 0;
-            int index2 = 0;
+            int page_index_sum = 0;
+            int page_index = 0;
 
             ArtGalleryDataManager.TabGroupID src_tab = ArtGalleryDataManager.TabGroupID.NUM;
 
-            for (int i = 0; i < 4; ++i) {
-                // index2 is the page offset within the group, taken before adding this group's
-                // size. index1 becomes the first global page of the next group, so the loop stops
-                // at the first group whose end lies past page_index_.
-                index2 = page_index_ - index1;
+            for (int i = 0; i < (int)ArtGalleryDataManager.TabGroupID.NUM; ++i) {
+                // page_index is the page offset within the group, taken before adding this
+                // group's size. page_index_sum becomes the first global page of the next group, so
+                // the loop stops at the first group whose end lies past page_index_.
+                page_index = page_index_ - page_index_sum;
 
-                index1 += s_page_num_data[(ArtGalleryDataManager.TabGroupID)i];
+                page_index_sum += s_page_num_data[(ArtGalleryDataManager.TabGroupID)i];
 
-                if (page_index_ < index1) {
+                if (page_index_ < page_index_sum) {
                     src_tab = (ArtGalleryDataManager.TabGroupID)i;
                     break;
                 }
@@ -354,7 +354,7 @@ namespace MyApplication{
 
                 // A slot is empty when its data index, slot + local page * 12, is past the end of
                 // this group's list.
-                if (data_array.Count <= i + index2 * PAGE_IMAGE_NUM) {
+                if (data_array.Count <= i + page_index * PAGE_IMAGE_NUM) {
                     Transform transform = GameObject.Find("saveslot" + i.ToString("00")).transform.Find("Shine");
                     transform.GetComponent<MyButton>().SetUnselectableFlag(true);
 
@@ -380,7 +380,7 @@ namespace MyApplication{
                     }
                 }
 
-                ArtGalleryDataManager.ArtGalleryData data = data_array[i + index2 * PAGE_IMAGE_NUM];
+                ArtGalleryDataManager.ArtGalleryData data = data_array[i + page_index * PAGE_IMAGE_NUM];
 
                 string file_name = data.thumb_name;
 
@@ -459,7 +459,7 @@ namespace MyApplication{
 
             // Same page-to-group walk as RefreshTexture. Group order follows the enum values 0 to
             // 3, so the dictionary must hold every one of them or the indexer throws.
-            for (int i = 0; i < 4; ++i) {
+            for (int i = 0; i < (int)ArtGalleryDataManager.TabGroupID.NUM; ++i) {
                 page_index = page_index_ - page_index_sum;
 
                 page_index_sum += s_page_num_data[(ArtGalleryDataManager.TabGroupID)i];
