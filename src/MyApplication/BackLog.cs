@@ -119,7 +119,6 @@ namespace MyApplication
                 return;
             }
 
-            Transform mask = transform.Find("mask");
             if(MyInput.GetButtonDownRepeat(MyInput.Label.Up) || Input.GetAxis("Mouse ScrollWheel") > 0) {
                 // At the top of the scroll, or while the selection has been moved down, Up moves
                 // the highlight to the next older voice button instead of scrolling.
@@ -343,18 +342,17 @@ namespace MyApplication
             float scroll_rate = 1.0f;
             float offset_rate = 0.0f;
             if(total_size > MAX_DISP_LINE) {
-                // 14.0f is MAX_DISP_LINE as a float.
-                scroll_rate  = 14.0f / total_size;
+                scroll_rate  = (float)MAX_DISP_LINE / total_size;
                 offset_rate = (float)scroll_size / (total_size - MAX_DISP_LINE);
             }
 
-            Vector2 temp = scroller.GetComponent<RectTransform>().sizeDelta;
+            Vector2 size = scroller.GetComponent<RectTransform>().sizeDelta;
             float max_size = 1600.0f;//約80文字（スクロールバー長さ1600,文字数80）
-            temp.y = scroll_rate * max_size;
-            float min_y = -56.0f - (max_size - temp.y)/2.0f * scroller.GetComponent<RectTransform>().localScale.y;
-            float max_y = -56.0f + (max_size - temp.y)/2.0f * scroller.GetComponent<RectTransform>().localScale.y;
+            size.y = scroll_rate * max_size;
+            float min_y = -56.0f - (max_size - size.y)/2.0f * scroller.GetComponent<RectTransform>().localScale.y;
+            float max_y = -56.0f + (max_size - size.y)/2.0f * scroller.GetComponent<RectTransform>().localScale.y;
 
-            scroller.GetComponent<RectTransform>().sizeDelta = temp;
+            scroller.GetComponent<RectTransform>().sizeDelta = size;
 
             Vector2 temp_pos = scroller.GetComponent<RectTransform>().anchoredPosition;
             // offset_rate 0 (newest) maps to min_y, the bottom of the track.
@@ -377,14 +375,14 @@ namespace MyApplication
                 int voice_pos = new_line.IndexOf("<V:");
                 if(voice_pos != -1) {
                     string voice_tag = new_line.Substring(voice_pos + "<V:".Length, new_line.IndexOf('>', voice_pos) - (voice_pos + "<V:".Length));
-                    voice_buttons.Add(new VoiceInfo((GameObject)Instantiate(voice_button_orig)));
+                    voice_buttons.Add(new VoiceInfo(Instantiate(voice_button_orig)));
                     VoiceInfo button = voice_buttons[voice_buttons.Count-1];
 
                     button.obj.SetActive(true);
                     button.obj.transform.parent        = voice_button_orig.transform.parent;
                     button.obj.transform.localPosition = voice_button_orig.transform.localPosition;
                     button.obj.transform.localScale    = voice_button_orig.transform.localScale;
-                    Vector2 temp = button.obj.GetComponent<RectTransform>().anchoredPosition;
+                    Vector2 pos = button.obj.GetComponent<RectTransform>().anchoredPosition;
                     // Counts rows from the bottom of the view. When the log has fewer than 14
                     // lines, the text sits at the top, so the shift by 14 - total lines keeps the
                     // buttons level with their lines.
@@ -392,15 +390,15 @@ namespace MyApplication
                     float y_offset = SingletonMonoBehaviour<UserData>.Instance.GetFlag(UserData.Flags.LANG_EN)? 52.4f: 51.4f;
                     // For example, at diff 2 with the non-English spacing of 51.4, y = 342 - 102.8
                     // = 239.2.
-                    temp.y = 342.0f - diff*y_offset; //画面下360 + 行数x1行板
-                    button.obj.GetComponent<RectTransform>().anchoredPosition = temp;
+                    pos.y = 342.0f - diff*y_offset; //画面下360 + 行数x1行板
+                    button.obj.GetComponent<RectTransform>().anchoredPosition = pos;
                     button.obj.name = voice_tag;
 
                     // Row 7 is the middle of the 14 visible rows, so the default selection is the
                     // voiced line closest to the centre.
-                    int tmp = Mathf.Abs(7 - disp_line_count);
-                    if(min_line_dist > tmp) {
-                        min_line_dist = tmp;
+                    int line_dist = Mathf.Abs(7 - disp_line_count);
+                    if(min_line_dist > line_dist) {
+                        min_line_dist = line_dist;
                         active_voice_button = button;
                     }
                     new_line = new_line.Replace("<V:" + voice_tag + ">", string.Empty);
@@ -413,13 +411,13 @@ namespace MyApplication
                     voice_text = string.Empty;
                     constructing_button = button;
                 }
-                int new_line_replace_fix = System.Text.RegularExpressions.Regex.Matches(new_line, "<.*?>").Count;
+                int tag_count = System.Text.RegularExpressions.Regex.Matches(new_line, "<.*?>").Count;
                 string disp_line = System.Text.RegularExpressions.Regex.Replace(new_line, "<.*?>", string.Empty);
                 // A line left empty once tags are stripped still takes a row, but it breaks the
                 // text collected for the next voice.
                 if(disp_line != string.Empty) {
                     string color_replace = "</color>";
-                    for(int i = 1; i < new_line_replace_fix; ++i) {
+                    for(int i = 1; i < tag_count; ++i) {
                         color_replace += "</color>";
                     }
                     disp_text = new_line + color_replace + "\n" + disp_text;
