@@ -358,7 +358,7 @@ namespace MyApplication
 		}
 
 		/// <summary>
-		/// Holds a forward and reverse clip pair. Nothing in the shown code reads its fields.
+		/// Holds a forward and reverse clip pair. Nothing reads its fields.
 		/// </summary>
 		private class Data
 		{
