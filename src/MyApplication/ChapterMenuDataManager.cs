@@ -59,7 +59,7 @@ namespace MyApplication
 					data.title_name_array[j] = data.title_name_array[j].Replace("\\n", "\n");
 				}
 				for (int j = 0; j < data.message_array.Length; ++j) {
-					data.message_array[j] = csv_array["ChapterMenuData"].getValue(i, (j + 5) + 2);
+					data.message_array[j] = csv_array["ChapterMenuData"].getValue(i, (j + 5) + lang_num);
 					data.message_array[j] = data.message_array[j].Replace("[comma]", ",");
 					data.message_array[j] = data.message_array[j].Replace("\\n", "\n");
 				}
