@@ -175,18 +175,18 @@ namespace MyApplication
 			// Reads the dialog by name rather than this, so it assumes this component is the one
 			// named "CommonDialog".
 			CommonDialog common_dialog = GameObject.Find("CommonDialog").GetComponent<CommonDialog>();
-			GameObject yesButton = common_dialog.gameObject.FindChildObjectRecursive("ButtonNo");
+			GameObject noButton = common_dialog.gameObject.FindChildObjectRecursive("ButtonNo");
 
 			if (single_choice)
 			{
-				yesButton.GetComponent<RectTransform>().SetLocalPositionX(0);
+				noButton.GetComponent<RectTransform>().SetLocalPositionX(0);
 				disp(1);
 				// Text slot 0 holds the right-hand (No) label and slot 1 the left-hand label.
 				settext(0, message_r);
 			}
 			else if (needs_yesno)
 			{
-				yesButton.GetComponent<RectTransform>().SetLocalPositionX(noButtonOriginalPosX);
+				noButton.GetComponent<RectTransform>().SetLocalPositionX(noButtonOriginalPosX);
 				disp(2);
 				settext(0, message_r);
 				settext(1, message_l);
