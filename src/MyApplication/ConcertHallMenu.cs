@@ -95,13 +95,13 @@ namespace MyApplication
 						{
 							// Next track wraps to 0 after the last entry; does nothing while
 							// stopped.
-							int index_ = playing_index_ + 1;
+							int next_index = playing_index_ + 1;
 							List<ConcertHallDataManager.ConcertHallData> data_array = data_manager.GetDataArray();
-							if (index_ == data_array.Count)
+							if (next_index == data_array.Count)
 							{
-								index_ = 0;
+								next_index = 0;
 							}
-							PlayBGMCoroutine(index_);
+							PlayBGMCoroutine(next_index);
 						}
 						break;
 				}
@@ -213,13 +213,13 @@ namespace MyApplication
 			{
 				if (!SoundManager.Instance.IsBGMPlaying() && playing_index_ != -1)
 				{
-					int index_ = playing_index_ + 1;
+					int next_index = playing_index_ + 1;
 					List<ConcertHallDataManager.ConcertHallData> data_array = data_manager.GetDataArray();
-					if (index_ == data_array.Count)
+					if (next_index == data_array.Count)
 					{
-						index_ = 0;
+						next_index = 0;
 					}
-					PlayBGMCoroutine(index_);
+					PlayBGMCoroutine(next_index);
 				}
 			}
 
@@ -391,11 +391,10 @@ namespace MyApplication
 					title_no = title_no.Replace(")", string.Empty);
 					int button_index = int.Parse(title_no);
 
-					int current_button_id = button_index;
 					// On a short last page the focused slot may now be empty, so focus moves to
 					// the last filled slot with the select sound muted; if the page is empty
 					// (rest_num 0), no "(-1)" button exists and focus stays.
-					if (rest_num <= current_button_id) {
+					if (rest_num <= button_index) {
 						GameObject another = GameObject.Find("ConcertHallTextButton (" + (rest_num - 1) + ")");
 						if (another && another.GetComponent<MyButton>()) {
 							another.GetComponent<MyButton>().SetSelectSEEnabled(false);
@@ -514,10 +513,10 @@ namespace MyApplication
 			byte[] contents = bin.ReadBytes((int)bin.BaseStream.Length);
 			bin.Close();
 
-			Texture2D tex1 = new Texture2D(480, 270);
-			tex1.LoadImage(contents);
+			Texture2D texture = new Texture2D(480, 270);
+			texture.LoadImage(contents);
 
-			return tex1;
+			return texture;
 		}
 
 
