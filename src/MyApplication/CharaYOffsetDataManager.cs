@@ -51,12 +51,12 @@ namespace MyApplication
 			{
 				// Columns: 0 character, 1 pose, 2 y offset, 3 use_initpos_y flag, 4 default
 				// initpos y. Rows for one character are grouped in file order.
-				string chara_name = csv_array["yoffset_data"].getValue(i, 0);
+				string chara_name = csv_array["yoffset_data"].getValue(i, (int)YOFFSET_DATA_ARRAY.CHARA_NAME);
 				
 				YOffsetData data = new YOffsetData();
 	
-				string pose_name = csv_array["yoffset_data"].getValue( i, 1 );
-				data.yoffset = csv_array["yoffset_data"].getValueAsInt(i, 2);
+				string pose_name = csv_array["yoffset_data"].getValue( i, (int)YOFFSET_DATA_ARRAY.BODY );
+				data.yoffset = csv_array["yoffset_data"].getValueAsInt(i, (int)YOFFSET_DATA_ARRAY.OFFSET);
 				data.use_initpos_y = csv_array["yoffset_data"].getValueAsBool(i, 3 );
 				data.default_initpos_y = csv_array["yoffset_data"].getValueAsInt(i, 4 );
 				data.pose_name = pose_name;
