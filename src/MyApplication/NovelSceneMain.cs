@@ -184,13 +184,13 @@ namespace MyApplication
 
             int width = NovelUtil.resolution_x;
             int height = NovelUtil.resolution_y;
-            int tex_width = (int)width;
-            int tex_height = (int)height;
+            int tex_width = width;
+            int tex_height = height;
             // Each page is rendered by its own camera into a texture at the scene resolution with
             // a 16-bit depth buffer. The RawImages below show these textures, and
             // GetForePageTexture picks whichever one is currently the fore page.
-            page00texture = new RenderTexture((int)tex_width, (int)tex_height, 16, RenderTextureFormat.ARGB32);
-            page01texture = new RenderTexture((int)tex_width, (int)tex_height, 16, RenderTextureFormat.ARGB32);
+            page00texture = new RenderTexture(tex_width, tex_height, 16, RenderTextureFormat.ARGB32);
+            page01texture = new RenderTexture(tex_width, tex_height, 16, RenderTextureFormat.ARGB32);
 
             GameObject page00camera = GameObject.Find("Page00Camera");
             Camera camera00 = page00camera.GetComponent<Camera>();
@@ -244,8 +244,8 @@ namespace MyApplication
             rect_transform00.anchoredPosition = new Vector3(0.0f, pos_y, 0.0f);
             rect_transform01.anchoredPosition = new Vector3(0.0f, pos_y, 0.0f);
 
-            GameObject cfg_ = GameObject.Find("AutoPlayUI");
-            cfg_.GetComponent<AutoPlayUI>().SetEventScriptParser( event_parser );
+            GameObject auto_play_ui_obj = GameObject.Find("AutoPlayUI");
+            auto_play_ui_obj.GetComponent<AutoPlayUI>().SetEventScriptParser( event_parser );
         }
 
         /// <summary>
@@ -365,19 +365,19 @@ namespace MyApplication
         /// <summary>
         /// Nearest-pixel downscale using one integer step for both axes, taken from the width
         /// alone. For a 1920-wide source and a target width of 320, step is 6, so 180 rows sample
-        /// source rows 0 to 1074. Here px walks rows and py walks columns.
+        /// source rows 0 to 1074. Here py walks rows and px walks columns.
         /// </summary>
         Texture2D ScaleTexture(Texture2D source, int targetWidth, int targetHeight)
         {
             Texture2D result = new Texture2D(targetWidth, targetHeight, source.format, true);
             Color[] rpixels = new Color[targetWidth * targetHeight];
             int step = source.width / targetWidth;
-            for (int px = 0; px < targetHeight; px++)
+            for (int py = 0; py < targetHeight; py++)
             {
-                int base_pix_x = px * targetWidth;
-                for (int py = 0; py < targetWidth; py++)
+                int row_start = py * targetWidth;
+                for (int px = 0; px < targetWidth; px++)
                 {
-                    rpixels[base_pix_x + py] = source.GetPixel(py * step, px * step);
+                    rpixels[row_start + px] = source.GetPixel(px * step, py * step);
                 }
             }
 
@@ -1109,12 +1109,12 @@ namespace MyApplication
 
                         GameObject menu_prefab = Resources.Load<GameObject>("SaveMenu");
                         GameObject menu_obj = Instantiate(menu_prefab);
-                        SaveMenu option_menu = menu_obj.GetComponentInChildren<SaveMenu>();
+                        SaveMenu save_menu = menu_obj.GetComponentInChildren<SaveMenu>();
                         if (pause_menu.LastSelected == 1)
                         {
-                            option_menu.SetLoadMode();
+                            save_menu.SetLoadMode();
                         }
-                        while (!option_menu.IsFinished)
+                        while (!save_menu.IsFinished)
                         {
                             yield return null;
                         }
