@@ -287,8 +287,7 @@ namespace MyApplication
 						string number_string = game_object.name.Replace("Button", string.Empty);
 						int number = int.Parse(number_string);
 
-						int array_index = number;
-						if(array_index >= ss_button_count)
+						if(number >= ss_button_count)
 						{
 							GameObject target = GameObject.Find("Button" + (ss_button_count - 1) + "");
 							if(null != target &&
