@@ -117,12 +117,12 @@ namespace MyApplication {
                     BGMsource[i].loop = true;
                 }
 
-                for(int i = 0; i < (int)SEsources.Length; i++){
+                for(int i = 0; i < SEsources.Length; i++){
                     SEsources[i] = new SEHandle();
                     SEsources[i].audio_source = gameObject.AddComponent<AudioSource>();
                 }
 
-                for(int i = 0; i < (int)VoiceSources.Length; i++){
+                for(int i = 0; i < VoiceSources.Length; i++){
                     VoiceSources[i] = gameObject.AddComponent<AudioSource>();
                 }
 
@@ -169,11 +169,11 @@ namespace MyApplication {
         void Update() {
             // Mute and voice volume are re-applied every frame so settings changes take effect at
             // once.
-            foreach(var BGMsource in BGMsource) {
-                BGMsource.mute = master_volume.Mute;
+            foreach(var source in BGMsource) {
+                source.mute = master_volume.Mute;
             }
-            foreach(var SEsources in SEsources) {
-                SEsources.audio_source.mute = master_volume.Mute;
+            foreach(var source in SEsources) {
+                source.audio_source.mute = master_volume.Mute;
             }
             foreach(var VoiceSource in VoiceSources) {
                 VoiceSource.mute = master_volume.Mute;
@@ -325,23 +325,23 @@ namespace MyApplication {
 
         public void ChangeBGMVolume(float play_volume, float fade_time = 2.0f) {
 
-            BGM_LAYER playing_bgm = BGM_LAYER.FIELD_DEFAULT;
+            BGM_LAYER playing_layer = BGM_LAYER.FIELD_DEFAULT;
             for(int i = (int)BGM_LAYER.PRIORITY_MAX; i>=0; i--) {
                 if(bgm_layer_work[i].playing_bgm != MyApplication.Label.BGM.INVALID) {
-                    playing_bgm = (BGM_LAYER)i;
+                    playing_layer = (BGM_LAYER)i;
                     break;
                 }
             }
 
-            bgm_layer_work[(int)playing_bgm].target_volume = play_volume;
+            bgm_layer_work[(int)playing_layer].target_volume = play_volume;
 
             // Speed is 1 / fade_time, e.g. 4 s gives 0.25 per second; a fade time of about zero
             // falls back to 1 per second.
             if(fade_time > 0.00001f) {
-                bgm_layer_work[(int)playing_bgm].change_speed = 1.0f / fade_time;
+                bgm_layer_work[(int)playing_layer].change_speed = 1.0f / fade_time;
             }
             else {
-                bgm_layer_work[(int)playing_bgm].change_speed = 1.0f;
+                bgm_layer_work[(int)playing_layer].change_speed = 1.0f;
             }
 
         }
@@ -523,20 +523,20 @@ namespace MyApplication {
        
         public void ChangeSEVolume(float fade_time = 0, float volume = 1.0f, int key = -1) {
 
-            foreach(var audio_source in SEsources) {
+            foreach(var source in SEsources) {
 
                 // A key of -1 selects every source, idle ones included.
                 if(key != -1)
-                    if(audio_source.key != key)
+                    if(source.key != key)
                         continue;
 
                 // Effects that are fading out keep their fade-out.
-                if(audio_source.is_fadeout)
+                if(source.is_fadeout)
                     continue;
 
-                if(audio_source.fadeCoroutine != null) {
-                    StopCoroutine(audio_source.fadeCoroutine);
-                    audio_source.fadeCoroutine = null;
+                if(source.fadeCoroutine != null) {
+                    StopCoroutine(source.fadeCoroutine);
+                    source.fadeCoroutine = null;
                 }
 
 				if(fade_time > 0.0f)
@@ -545,15 +545,15 @@ namespace MyApplication {
                     {
                         // Recovers the volume before the master scale: source volume 0.4 with
                         // master 0.8 gives 0.5, capped at 1.
-                        float fromVolume = Mathf.Min(1.0f, audio_source.audio_source.volume / master_volume.SE);
+                        float fromVolume = Mathf.Min(1.0f, source.audio_source.volume / master_volume.SE);
 
-                         audio_source.fadeCoroutine = fadeVolumeSE(audio_source, fade_time, fromVolume, volume);
-                         StartCoroutine(audio_source.fadeCoroutine);
+                         source.fadeCoroutine = fadeVolumeSE(source, fade_time, fromVolume, volume);
+                         StartCoroutine(source.fadeCoroutine);
                     }
 				}
 				else
 				{
-                    audio_source.audio_source.volume = volume * master_volume.SE;
+                    source.audio_source.volume = volume * master_volume.SE;
 				}
 
             }
