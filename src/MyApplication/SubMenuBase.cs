@@ -80,7 +80,7 @@ namespace MyApplication
 				// Spreads item_num rows evenly around zero, top row first. With item_num 3 and
 				// space 40 the rows sit at 40, 0, -40. Every button in the list is moved, but when
 				// item_num is -1 the first row sits at -space.
-				float	position = (float) ( (float)(item_num-1) * (float) (space) / 2.0f - ((float)space * (float)j) );
+				float	position = (float)(item_num-1) * (float) (space) / 2.0f - ((float)space * (float)j);
 
 				RectTransform	rect_transform = button.GetObject().GetComponent<RectTransform>();
 				rect_transform.anchoredPosition	= new Vector2( 0, position + offset );
