@@ -199,8 +199,8 @@ namespace MyApplication
         public void SetTextColorLight(string name)
         {
             MyButton t_button = FindSelectable(name).GetButtonObject().GetButtonObject();
-            ((Graphic)t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>()).color = Color.white;
-            ((Graphic)t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>()).color = Color.white;
+            t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().color = Color.white;
+            t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>().color = Color.white;
             t_button.GetComponent<MyButton>().SetUnselectableFlag(false);
         }
         /// <summary>
@@ -217,16 +217,16 @@ namespace MyApplication
             MyButton t_button = selectableInterface.GetButtonObject().GetButtonObject();
             if (hide)
             {
-                ((Graphic)t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>()).color =
+                t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().color =
                     new Color(0.5f, 0.5f, 0.5f, 0);
-                ((Graphic)t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>()).color =
+                t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>().color =
                     new Color(0.5f, 0.5f, 0.5f, 0);
             }
             else
             {
-                ((Graphic)t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>()).color =
+                t_button.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().color =
                     new Color(0.5f, 0.5f, 0.5f);
-                ((Graphic)t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>()).color =
+                t_button.transform.Find("Text2").GetComponent<TMPro.TextMeshProUGUI>().color =
                     new Color(0.5f, 0.5f, 0.5f);
             }
             
@@ -413,11 +413,10 @@ namespace MyApplication
 
             GameObject menu_prefab = Resources.Load<GameObject>("SaveMenu");
             GameObject menu_obj = GameObject.Instantiate<GameObject>(menu_prefab);
-            var option_menu = menu_obj.GetComponentInChildren<SaveMenu>();
-            // The variable name says option menu, but this is the SaveMenu component.
-            option_menu.SetLoadMode();
+            var save_menu = menu_obj.GetComponentInChildren<SaveMenu>();
+            save_menu.SetLoadMode();
             // 終了待
-            while (!option_menu.IsFinished)
+            while (!save_menu.IsFinished)
             {
                 yield return null;
             }
