@@ -259,7 +259,7 @@ namespace MyApplication
             {
                 // With 100 slots, size = 5 / 100 * 6 = 0.3, giving a bar height of 0.3 * 775 =
                 // 232.5.
-                size = (float)(disp_button_num / (float)total_size) * DISP_BUTTON_NUM;
+                size = (disp_button_num / (float)total_size) * DISP_BUTTON_NUM;
                 // pos = scroll / 95. Since scroll_num peaks at 94, pos peaks near 0.99.
                 pos = (float)scroll_size / (float)(total_size - disp_button_num);
             }
