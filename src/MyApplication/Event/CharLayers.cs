@@ -43,16 +43,16 @@ namespace MyApplication.Event
 			// layer idが空いている番号のうち最も小さいものを返す
 			for (int i = 0; i < 100; i++ )
 			{
-				bool flag = false;
+				bool is_used = false;
 				foreach (KeyValuePair<string, CharData> x in chars)
 				{
 					if (x.Value.LayerID == i )
 					{
-						flag = true;
+						is_used = true;
 					}
 				}
 
-				if ( !flag )
+				if ( !is_used )
 				{
 					return i;
 				}
