@@ -378,9 +378,9 @@ namespace MyApplication.Event
                     if(chara_data.MotionName != String.Empty)
                     {
                         // モーションーーー
-                        Vector2 button_offset = motion_data_list[chara_data.MotionName].GetPosition(chara_data.MotionTime);
-                        dispPos.x += button_offset.x;
-                        dispPos.y -= button_offset.y;
+                        Vector2 motion_offset = motion_data_list[chara_data.MotionName].GetPosition(chara_data.MotionTime);
+                        dispPos.x += motion_offset.x;
+                        dispPos.y -= motion_offset.y;
                     }
 
 
