@@ -214,12 +214,12 @@ namespace MyApplication.Event
                 else
                 {
                     // 以前のInitPosOffsetからの差分ベクトルを求める
-                    Vector2 temp = new_chara.InitPosOffset;
+                    Vector2 prev_initpos_offset = new_chara.InitPosOffset;
                     // Removes the old InitPosOffset from the current target, and on y adds back
                     // the base InitPos that SetRelPosOffset subtracts. This keeps the character in
                     // place while the new offset is applied.
-                    float diff_x = new_chara.RelposOffsetTarget.x - temp.x;
-                    float diff_y = new_chara.RelposOffsetTarget.y + new_chara.pose_data["base"].InitPos.y - temp.y;
+                    float diff_x = new_chara.RelposOffsetTarget.x - prev_initpos_offset.x;
+                    float diff_y = new_chara.RelposOffsetTarget.y + new_chara.pose_data["base"].InitPos.y - prev_initpos_offset.y;
 
 
                     // キャラクターの初期位置にoffset設定
