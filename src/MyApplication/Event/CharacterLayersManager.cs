@@ -115,12 +115,12 @@ namespace MyApplication.Event
         }
 
         /// <summary>
-        /// Despite the parameter name, the value is the cross-fade length in milliseconds.
+        /// transtime is the cross-fade length in milliseconds.
         /// </summary>
-        public void CharaTrans(int align_time)
+        public void CharaTrans(int transtime)
         {
             NovelPageManager novel_page_manager = GameObject.Find("NovelSceneRoot").GetComponent<NovelPageManager>();
-            novel_page_manager.RequestCrossFadeTransition((float)align_time / 1000f);
+            novel_page_manager.RequestCrossFadeTransition((float)transtime / 1000f);
         }
 
         /// <summary>
