@@ -95,8 +95,8 @@ namespace MyApplication.Event
             var MessageWindow = GameObject.Find("MessageWindow");
             RectTransform window_rect = MessageWindow.GetComponent<RectTransform>();
             var text_obj = MessageWindow.transform.Find("Text");
-            TextMeshProUGUI trtpro = text_obj.GetComponent<TextMeshProUGUI>();
-            RectTransform txt_rect = trtpro.GetComponent<RectTransform>();
+            TextMeshProUGUI text_mesh = text_obj.GetComponent<TextMeshProUGUI>();
+            RectTransform txt_rect = text_mesh.GetComponent<RectTransform>();
             var mes_win_trans_obj = MessageWindow.transform.Find("Image");
             Image img             = mes_win_trans_obj.GetComponent<Image>();
             RectTransform img_rect= img.GetComponent<RectTransform>();
@@ -142,16 +142,16 @@ namespace MyApplication.Event
 			// every call.
 			MesWinData current_data = mes_win_setting[current_type];
 			//フォントデータの切り替えと設定
-            if (trtpro.font.name != current_data.font_name) {
-                trtpro.font = (TMP_FontAsset)Resources.Load("Font/" + current_data.font_name);
+            if (text_mesh.font.name != current_data.font_name) {
+                text_mesh.font = (TMP_FontAsset)Resources.Load("Font/" + current_data.font_name);
             }
             window_rect.sizeDelta = new Vector2(current_data.width, current_data.height);
             window_rect.SetLocalPositionY(current_data.pos_y);
             txt_rect.sizeDelta = new Vector2(current_data.text_width, current_data.text_height);
             txt_rect.SetLocalPositionY(current_data.text_pos_y);
             txt_rect.SetLocalPositionX(0.0f);
-            trtpro.GetComponent<TextMeshProUGUI>().lineSpacing = current_data.line_spacing;
-            trtpro.GetComponent<TextMeshProUGUI>().characterSpacing = current_data.letter_spacing;
+            text_mesh.GetComponent<TextMeshProUGUI>().lineSpacing = current_data.line_spacing;
+            text_mesh.GetComponent<TextMeshProUGUI>().characterSpacing = current_data.letter_spacing;
 
 			//名前ウィンドウのフォントデータの切り替えと設定
 			NameTagData current_nametag_data = mes_win_nametag_setting[MesWinType.Default_];
@@ -192,8 +192,8 @@ namespace MyApplication.Event
             RectTransform img_rect= img.GetComponent<RectTransform>();
 
             var text_obj = MessageWindow.transform.Find("Text");
-            TextMeshProUGUI trtpro = text_obj.GetComponent<TextMeshProUGUI>();
-            RectTransform txt_rect = trtpro.GetComponent<RectTransform>();
+            TextMeshProUGUI text_mesh = text_obj.GetComponent<TextMeshProUGUI>();
+            RectTransform txt_rect = text_mesh.GetComponent<RectTransform>();
 			txt_rect.sizeDelta = new Vector2(is_face_on ? defData.text_width - 100.0f : defData.text_width, defData.text_height);
 			txt_rect.SetLocalPositionX(is_face_on ? -50 : 0);
 
