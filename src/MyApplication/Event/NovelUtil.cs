@@ -338,10 +338,10 @@ namespace MyApplication.Event
                 if (serializer.IsLoad == true)
                 {
                     // A negative saved x scale is restored as a left-right flip.
-                    NovelUtil.StillDispSub(storage, serialized_layer.ToString(), is_fore ? "fore" : "back", serialized_prefix, serialized_is_fgimg, serialized_anchorPos, false, (serialized_scale.x < 0));
+                    NovelUtil.StillDispSub(storage, serialized_layer, is_fore ? "fore" : "back", serialized_prefix, serialized_is_fgimg, serialized_anchorPos, false, (serialized_scale.x < 0));
                     // Unit gamma is passed as null, so a layer saved with the default material
                     // keeps it.
-                    NovelUtil.StillSetColor(serialized_layer.ToString(), is_fore ? "fore" : "back", serialized_prefix, true, new Color(serialized_color.x, serialized_color.y, serialized_color.z), serialized_gamma != Vector3.one ? serialized_gamma : (Vector3?)null, serialized_is_grayscale);
+                    NovelUtil.StillSetColor(serialized_layer, is_fore ? "fore" : "back", serialized_prefix, true, new Color(serialized_color.x, serialized_color.y, serialized_color.z), serialized_gamma != Vector3.one ? serialized_gamma : (Vector3?)null, serialized_is_grayscale);
                 }
             }
         }
