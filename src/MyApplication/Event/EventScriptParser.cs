@@ -2683,7 +2683,7 @@ public class EventScriptParser : MonoBehaviour
 
 				// A clone is played so the template object stays untouched; LeafUnInit finds the
 				// clone by this name.
-				GameObject instance = (GameObject)GameObject.Instantiate(petal);
+				GameObject instance = GameObject.Instantiate(petal);
 				instance.transform.parent = petal.transform.parent;
 				instance.transform.localPosition = petal.transform.localPosition;
 				instance.transform.localScale = petal.transform.localScale;
