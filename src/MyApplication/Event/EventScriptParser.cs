@@ -117,10 +117,10 @@ public class EventScriptParser : MonoBehaviour
 				// field's previous default.
 				var ret = getParam(str, param_name).Replace("\"",string.Empty);
 
-				int tmp = out_data;
+				int prev_value = out_data;
 				if(!int.TryParse(ret, out out_data))
 				{
-					out_data = tmp;
+					out_data = prev_value;
 				}
 			}
 
@@ -128,11 +128,11 @@ public class EventScriptParser : MonoBehaviour
 			{
 				var ret = getParam(str, param_name).Replace("\"",string.Empty);
 
-				float tmp = out_data;
+				float prev_value = out_data;
 				// float.TryParse writes 0 on failure, so the saved value is put back.
 				if(ret != string.Empty && !float.TryParse(ret, out out_data))
 				{
-					out_data = tmp;
+					out_data = prev_value;
 				}
 			}
 
