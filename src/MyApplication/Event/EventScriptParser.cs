@@ -3870,8 +3870,8 @@ public class EventScriptParser : MonoBehaviour
 			index = line.IndexOf(";");
 			if(index != -1)
 			{
-				var tmp_str = line.Substring(0, index);
-				if(tmp_str == string.Empty || tmp_str == "\t")
+				var before_semicolon = line.Substring(0, index);
+				if(before_semicolon == string.Empty || before_semicolon == "\t")
 				{
 					line = line.Substring(0, index);
 				}
