@@ -516,8 +516,8 @@ public class EventScriptParser : MonoBehaviour
 					yield return NovelUtil.RequestAutoSaveAsync();
 				}
 
-				GameObject obj = GameObject.Find("SelectionMenu");
-				SelectionMenu menu = obj.GetComponent<SelectionMenu>();
+				GameObject menu_object = GameObject.Find("SelectionMenu");
+				SelectionMenu menu = menu_object.GetComponent<SelectionMenu>();
 
 				int valid_msg_data_num = 0;
 				foreach(var msg_data in script.selection_msg_data)
@@ -3786,10 +3786,10 @@ public class EventScriptParser : MonoBehaviour
 		{
 			meswin_frame_ = frame;
 			meswin_margint_ = margint;
-			GameObject obj = GameObject.Find("MessageWindow");
+			GameObject mes_win_object = GameObject.Find("MessageWindow");
 			if(frame != string.Empty)
 			{
-				obj.GetComponent<CommonMesWin>().SetTexture(frame);
+				mes_win_object.GetComponent<CommonMesWin>().SetTexture(frame);
 			}
 	    	MessWinSetting.MessageWindowSetSize(margint);
 	    	// A small margin (280 or less) means a window layout without a speaker name, so the
