@@ -115,12 +115,12 @@ namespace MyApplication.Event
         }
 
         /// <summary>
-        /// Despite the parameter name, the value is the cross-fade length in milliseconds.
+        /// transtime is the cross-fade length in milliseconds.
         /// </summary>
-        public void CharaTrans(int align_time)
+        public void CharaTrans(int transtime)
         {
             NovelPageManager novel_page_manager = GameObject.Find("NovelSceneRoot").GetComponent<NovelPageManager>();
-            novel_page_manager.RequestCrossFadeTransition((float)align_time / 1000f);
+            novel_page_manager.RequestCrossFadeTransition((float)transtime / 1000f);
         }
 
         /// <summary>
@@ -214,12 +214,12 @@ namespace MyApplication.Event
                 else
                 {
                     // 以前のInitPosOffsetからの差分ベクトルを求める
-                    Vector2 temp = new_chara.InitPosOffset;
+                    Vector2 prev_initpos_offset = new_chara.InitPosOffset;
                     // Removes the old InitPosOffset from the current target, and on y adds back
                     // the base InitPos that SetRelPosOffset subtracts. This keeps the character in
                     // place while the new offset is applied.
-                    float diff_x = new_chara.RelposOffsetTarget.x - temp.x;
-                    float diff_y = new_chara.RelposOffsetTarget.y + new_chara.pose_data["base"].InitPos.y - temp.y;
+                    float diff_x = new_chara.RelposOffsetTarget.x - prev_initpos_offset.x;
+                    float diff_y = new_chara.RelposOffsetTarget.y + new_chara.pose_data["base"].InitPos.y - prev_initpos_offset.y;
 
 
                     // キャラクターの初期位置にoffset設定
@@ -378,9 +378,9 @@ namespace MyApplication.Event
                     if(chara_data.MotionName != String.Empty)
                     {
                         // モーションーーー
-                        Vector2 button_offset = motion_data_list[chara_data.MotionName].GetPosition(chara_data.MotionTime);
-                        dispPos.x += button_offset.x;
-                        dispPos.y -= button_offset.y;
+                        Vector2 motion_offset = motion_data_list[chara_data.MotionName].GetPosition(chara_data.MotionTime);
+                        dispPos.x += motion_offset.x;
+                        dispPos.y -= motion_offset.y;
                     }
 
 

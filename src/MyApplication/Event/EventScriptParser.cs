@@ -117,10 +117,10 @@ public class EventScriptParser : MonoBehaviour
 				// field's previous default.
 				var ret = getParam(str, param_name).Replace("\"",string.Empty);
 
-				int tmp = out_data;
+				int prev_value = out_data;
 				if(!int.TryParse(ret, out out_data))
 				{
-					out_data = tmp;
+					out_data = prev_value;
 				}
 			}
 
@@ -128,11 +128,11 @@ public class EventScriptParser : MonoBehaviour
 			{
 				var ret = getParam(str, param_name).Replace("\"",string.Empty);
 
-				float tmp = out_data;
+				float prev_value = out_data;
 				// float.TryParse writes 0 on failure, so the saved value is put back.
 				if(ret != string.Empty && !float.TryParse(ret, out out_data))
 				{
-					out_data = tmp;
+					out_data = prev_value;
 				}
 			}
 
@@ -516,8 +516,8 @@ public class EventScriptParser : MonoBehaviour
 					yield return NovelUtil.RequestAutoSaveAsync();
 				}
 
-				GameObject obj = GameObject.Find("SelectionMenu");
-				SelectionMenu menu = obj.GetComponent<SelectionMenu>();
+				GameObject menu_object = GameObject.Find("SelectionMenu");
+				SelectionMenu menu = menu_object.GetComponent<SelectionMenu>();
 
 				int valid_msg_data_num = 0;
 				foreach(var msg_data in script.selection_msg_data)
@@ -2683,7 +2683,7 @@ public class EventScriptParser : MonoBehaviour
 
 				// A clone is played so the template object stays untouched; LeafUnInit finds the
 				// clone by this name.
-				GameObject instance = (GameObject)GameObject.Instantiate(petal);
+				GameObject instance = GameObject.Instantiate(petal);
 				instance.transform.parent = petal.transform.parent;
 				instance.transform.localPosition = petal.transform.localPosition;
 				instance.transform.localScale = petal.transform.localScale;
@@ -3786,10 +3786,10 @@ public class EventScriptParser : MonoBehaviour
 		{
 			meswin_frame_ = frame;
 			meswin_margint_ = margint;
-			GameObject obj = GameObject.Find("MessageWindow");
+			GameObject mes_win_object = GameObject.Find("MessageWindow");
 			if(frame != string.Empty)
 			{
-				obj.GetComponent<CommonMesWin>().SetTexture(frame);
+				mes_win_object.GetComponent<CommonMesWin>().SetTexture(frame);
 			}
 	    	MessWinSetting.MessageWindowSetSize(margint);
 	    	// A small margin (280 or less) means a window layout without a speaker name, so the
@@ -3870,8 +3870,8 @@ public class EventScriptParser : MonoBehaviour
 			index = line.IndexOf(";");
 			if(index != -1)
 			{
-				var tmp_str = line.Substring(0, index);
-				if(tmp_str == string.Empty || tmp_str == "\t")
+				var before_semicolon = line.Substring(0, index);
+				if(before_semicolon == string.Empty || before_semicolon == "\t")
 				{
 					line = line.Substring(0, index);
 				}
